@@ -1,0 +1,34 @@
+using ObvoTor.ViewModels.ItemWrappers;
+using Microsoft.Office.Interop.Outlook;
+
+namespace ObvoTor.BL.BuilderFactories
+{
+    public class DistributionListBuilderFactory : AbstractBuilderFactory
+    {
+        private readonly DistListItem _item;
+
+        public DistributionListBuilderFactory(DistListItem item)
+        {
+            _item = item;
+        }
+
+        /// <summary>
+        /// Builds a distribution-list note with fields prepended and cleaned HTML. The inspector is
+        /// kept only when the item came from an inspector, and converted files are kept only for
+        /// single-item clips.
+        /// </summary>
+        public override void BuildWithConfiguration(ABFConfiguration config)
+        {
+            VM = new DistributionListViewModel(_item)
+            {
+                AppendFieldsOnInit = true,
+                DisposeInspector = !config.ItemFromInspector,
+                CleanHTML = true,
+                KeepConvertedFiles = config.IsSingleItem,
+                UseDispatcherForAttachments = config.UseDispatcherForAttachments
+            };
+
+            BuildDefaultView(config);
+        }
+    }
+}
