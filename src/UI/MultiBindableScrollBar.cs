@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-namespace ObvoTor.UI
+namespace ObvoTor.UI.Controls
 {
 /// <summary>
 /// Keeps every added ScrollViewer at the same offset, and this bar's range follows the largest

@@ -1,0 +1,90 @@
+// Stand-in for the Word interop assembly (host program): only the members this add-in calls.
+// On Windows the real Office PIA (Microsoft.Office.Interop.Word) replaces it. Host work (saving,
+// exporting, quitting) is not done here: those methods only keep the state the caller reads back.
+using System.Collections.Generic;
+using Microsoft.Office.Core;
+
+namespace Microsoft.Office.Interop.Word
+{
+    public class Application
+    {
+        public Selection Selection { get; set; }
+        public Documents Documents { get; set; }
+        public bool HasQuit { get; private set; }  // stand-in only: set by Quit
+        public Application() { Documents = new Documents(this); }
+        public void Quit() { HasQuit = true; }
+    }
+
+    // The real PIA's coclass for Application; "new ApplicationClass()" starts Word there.
+    public class ApplicationClass : Application { }
+
+    public class Documents
+    {
+        private readonly Application _application;
+        public Documents(Application application) { _application = application; }
+        public List<Document> Items { get; } = new List<Document>();  // stand-in only
+
+        // A new document has one empty paragraph, as in Word.
+        public Document Add(ref object Template, ref object NewTemplate, ref object DocumentType, ref object Visible)
+        {
+            var document = new Document { Application = _application };
+            document.Paragraphs.Items.Add(new Paragraph());
+            Items.Add(document);
+            return document;
+        }
+    }
+
+    public class Document
+    {
+        public Application Application { get; set; }
+        public WebOptions WebOptions { get; set; } = new WebOptions();
+        public MsoEncoding SaveEncoding { get; set; }
+        public bool Saved { get; set; }
+        public Paragraphs Paragraphs { get; set; } = new Paragraphs();
+        public bool IsClosed { get; private set; }  // stand-in only: set by Close
+
+        // Word marks the document saved after SaveAs; the file itself is not written here.
+        public void SaveAs(object FileName = null, object FileFormat = null) { Saved = true; }
+        public void Close(object SaveChanges = null) { IsClosed = true; }
+    }
+
+    public class WebOptions
+    {
+        public string FolderSuffix { get; set; } = "_files";
+        public MsoEncoding Encoding { get; set; }
+        public bool AllowPNG { get; set; }
+    }
+
+    public class Paragraphs
+    {
+        public List<Paragraph> Items { get; } = new List<Paragraph>();  // stand-in only
+        public Paragraph this[int Index] => Items[Index - 1];
+    }
+
+    public class Paragraph
+    {
+        public Range Range { get; set; } = new Range();
+    }
+
+    public class Selection
+    {
+        public Range Range { get; set; } = new Range();
+        public string Text { get; set; }
+    }
+
+    public class Range
+    {
+        public int Start { get; set; }
+        public int End { get; set; }
+        public string WordOpenXML { get; set; }
+        public void InsertXML(string XML) { WordOpenXML = XML; }
+        public void ExportFragment(string FileName, WdSaveFormat Format) { }
+    }
+
+    public enum WdSaveFormat
+    {
+        wdFormatDocument = 0, wdFormatTemplate = 1, wdFormatText = 2, wdFormatRTF = 6, wdFormatUnicodeText = 7,
+        wdFormatHTML = 8, wdFormatWebArchive = 9, wdFormatFilteredHTML = 10, wdFormatXML = 11,
+        wdFormatXMLDocument = 12, wdFormatDocumentDefault = 16, wdFormatPDF = 17
+    }
+}
