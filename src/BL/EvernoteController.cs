@@ -135,9 +135,14 @@ namespace ObvoTor.BL
                         settingsvm.SettingsChanged += settingsvm_SettingsChanged;
 
                         _currentSettingsWindow = new SettingsWindow(settingsvm) { WindowStartupLocation = WindowStartupLocation.CenterScreen };
-                        // Clearing the field lets the next ShowOptions open a new window instead
-                        // of trying to flash a closed one.
-                        _currentSettingsWindow.Closed += (s, e) => { _currentSettingsWindow = null; };
+                        // InvokeShutdown ends the Dispatcher.Run below, so the OptnUI thread can
+                        // exit. Clearing the field lets the next ShowOptions open a new window
+                        // instead of trying to flash a closed one.
+                        _currentSettingsWindow.Closed += (s, e) =>
+                        {
+                            _currentSettingsWindow.Dispatcher.InvokeShutdown();
+                            _currentSettingsWindow = null;
+                        };
                         settingsvm.GetEvernoteData();
                         _currentSettingsWindow.Show();
                         settingsvm.InitViewDispatcher(Dispatcher.CurrentDispatcher);

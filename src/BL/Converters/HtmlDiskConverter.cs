@@ -153,6 +153,8 @@ namespace ObvoTor.BL.Converters
 
                 // store current word settings
                 WebOptions documentOptions = document.WebOptions;
+                MsoEncoding savedWebEncoding = documentOptions.Encoding;
+                bool savedAllowPng = documentOptions.AllowPNG;
                 // Captured so the whole-document path can restore the user's settings and dirty
                 // flag after SaveAs.
                 MsoEncoding savedEncoding = document.SaveEncoding;
@@ -228,8 +230,8 @@ namespace ObvoTor.BL.Converters
 
                     // restore word options
                     document.SaveEncoding = savedEncoding;
-                    document.WebOptions.Encoding = documentOptions.Encoding;
-                    document.WebOptions.AllowPNG = documentOptions.AllowPNG;
+                    document.WebOptions.Encoding = savedWebEncoding;
+                    document.WebOptions.AllowPNG = savedAllowPng;
                     // Restores the dirty flag, because SaveAs marks the document saved.
                     document.Saved = isSaved;
                     LogWrapper.Debug("GetHTMLThroughDisk Document web encoding: " + documentOptions.Encoding + ", save encoding: " + savedEncoding);

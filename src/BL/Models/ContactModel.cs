@@ -200,6 +200,7 @@ namespace ObvoTor.BL.Models
             {
                 return;
             }
+            bool loadFailed = false;
             try
             {
                 OriginalBody = GetOriginalBody();
@@ -228,12 +229,14 @@ namespace ObvoTor.BL.Models
             catch (InvalidCastException e)
             {
                 LogWrapper.Error("Error on OutlookContactModel InitBodyFromInspector.", e);
+                loadFailed = true;
                 OnLoaded(LocalizationManager.GetLocalisationString("Str_COMError"),
                          Utils.GenerateInvalidCastMessage(e));
             }
             catch (System.Exception e)
             {
                 LogWrapper.Error("Error on OutlookContactModel InitBodyFromInspector.", e);
+                loadFailed = true;
                 Body = null;
                 string err;
                 // Only the low 16 bits of the HRESULT are compared, so a disk-full IO error maps
@@ -255,9 +258,10 @@ namespace ObvoTor.BL.Models
                 DisposeConverter();
             }
 
-            // OnLoaded is raised here even after an error path already raised it, so listeners can
-            // receive two notifications for one failed load.
-            OnLoaded("", null);
+            // Success is reported here, after the clean-up; an error path has already reported
+            // its failure.
+            if (!loadFailed)
+                OnLoaded("", null);
             LogWrapper.Debug("} ContactModel Init");
         }
 

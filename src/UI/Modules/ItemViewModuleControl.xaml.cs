@@ -234,6 +234,7 @@ namespace ObvoTor.UI.Modules
                 // AllowNavigationOnce lets exactly this DocumentText load through.
                 // DocumentCompleted resets it.
                 wb.AllowNavigationOnce = true;
+                wb.DocumentCompleted += WebBrowser_DocumentCompleted;
                 wb.DocumentText = body;
                 wb.Update();
             }
@@ -246,7 +247,7 @@ namespace ObvoTor.UI.Modules
             {
                 // Paging keys pressed inside the HTML page scroll the outer panel. Focus then
                 // returns to WPF so that later keys take the WPF path.
-                HandleMainScrollKey((Key) e.EventObj.keyCode);
+                HandleMainScrollKey(KeyInterop.KeyFromVirtualKey(e.EventObj.keyCode));
                 MainScroll.Focus();
             }
         }

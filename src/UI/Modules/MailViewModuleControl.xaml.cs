@@ -187,8 +187,8 @@ namespace ObvoTor.UI.Modules
         }
 
         /// <summary>
-        /// Unsubscribes itself, so only the first completed document records a minimal width; later
-        /// loads only restart the resize timer.
+        /// Unsubscribes itself, so it runs once for each document BrowserInitialization loads: it
+        /// records a minimal width and restarts the resize timer.
         /// </summary>
         private void WebBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
@@ -351,6 +351,7 @@ namespace ObvoTor.UI.Modules
             // a document and body.
             var currentHtml = host.Tag as string ?? "&nbsp;";
 
+            wb.DocumentCompleted += WebBrowser_DocumentCompleted;
             wb.DocumentText = currentHtml;
 
             wb.Update();
