@@ -8,9 +8,6 @@ namespace mshtml
     public interface IHTMLEventObj
     {
         int keyCode { get; }
-        bool ctrlKey { get; }
-        bool shiftKey { get; }
-        bool altKey { get; }
     }
 
     // As in the real PIA, wheelDelta is on IHTMLEventObj4, not IHTMLEventObj; the event object has both.
@@ -18,8 +15,6 @@ namespace mshtml
     {
         int wheelDelta { get; }
     }
-
-    public interface IHTMLDocument2 { }
 
     public interface HTMLDocumentEvents2_Event
     {

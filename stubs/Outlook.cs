@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 
 namespace Microsoft.Office.Interop.Outlook
 {
@@ -34,15 +33,13 @@ namespace Microsoft.Office.Interop.Outlook
         public event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
         public bool IsPaneVisible(OlPane Pane) { return _visiblePanes.Contains(Pane); }
         public void ShowPane(OlPane Pane, bool Visible) { if (Visible) _visiblePanes.Add(Pane); else _visiblePanes.Remove(Pane); }
-        public void RaiseSelectionChange() { SelectionChange?.Invoke(); }  // stand-in only
     }
 
     public class Inspector
     {
         public object CurrentItem { get; set; }
         public object WordEditor { get; set; }
-        public OlInspectorClose? ClosedWith { get; private set; }  // stand-in only: set by Close
-        public void Close(OlInspectorClose SaveMode) { ClosedWith = SaveMode; }
+        public void Close(OlInspectorClose SaveMode) { }
     }
 
     public class Inspectors : IEnumerable
@@ -142,8 +139,6 @@ namespace Microsoft.Office.Interop.Outlook
         public string FileName { get; set; }
         public OlAttachmentType Type { get; set; }
         public PropertyAccessor PropertyAccessor { get; set; } = new PropertyAccessor();
-        public byte[] Data { get; set; }  // stand-in only: the content SaveAsFile writes
-        public void SaveAsFile(string Path) { File.WriteAllBytes(Path, Data ?? new byte[0]); }
     }
 
     public class MailItem

@@ -10,9 +10,8 @@ namespace Microsoft.Office.Interop.Word
     {
         public Selection Selection { get; set; }
         public Documents Documents { get; set; }
-        public bool HasQuit { get; private set; }  // stand-in only: set by Quit
         public Application() { Documents = new Documents(this); }
-        public void Quit() { HasQuit = true; }
+        public void Quit() { }
     }
 
     // The real PIA's coclass for Application; "new ApplicationClass()" starts Word there.
@@ -22,14 +21,12 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Application _application;
         public Documents(Application application) { _application = application; }
-        public List<Document> Items { get; } = new List<Document>();  // stand-in only
 
         // A new document has one empty paragraph, as in Word.
         public Document Add(ref object Template, ref object NewTemplate, ref object DocumentType, ref object Visible)
         {
             var document = new Document { Application = _application };
             document.Paragraphs.Items.Add(new Paragraph());
-            Items.Add(document);
             return document;
         }
     }
@@ -41,11 +38,10 @@ namespace Microsoft.Office.Interop.Word
         public MsoEncoding SaveEncoding { get; set; }
         public bool Saved { get; set; }
         public Paragraphs Paragraphs { get; set; } = new Paragraphs();
-        public bool IsClosed { get; private set; }  // stand-in only: set by Close
 
         // Word marks the document saved after SaveAs; the file itself is not written here.
         public void SaveAs(object FileName = null, object FileFormat = null) { Saved = true; }
-        public void Close(object SaveChanges = null) { IsClosed = true; }
+        public void Close(object SaveChanges = null) { }
     }
 
     public class WebOptions

@@ -22,6 +22,13 @@ namespace ObvoTor.UI.Controls
         /// </summary>
         public event EventHandler<MsHtmlEventArgs> DocumentKeyDown;
 
+        /// <summary>
+        /// Raised for each wheel turn inside the document; sender is this browser. Declared here
+        /// because WebBrowserBase hides Control.MouseWheel with an event that throws
+        /// NotSupportedException on subscribe.
+        /// </summary>
+        public new event MouseEventHandler MouseWheel;
+
         protected override void OnNavigating(WebBrowserNavigatingEventArgs e)
         {
             if (AllowNavigationOnce)
@@ -73,7 +80,11 @@ namespace ObvoTor.UI.Controls
         /// </summary>
         private bool Document_onmousewheel(mshtml.IHTMLEventObj e)
         {
-            OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, ((mshtml.IHTMLEventObj4)e).wheelDelta));
+            var handler = MouseWheel;
+            if (handler != null)
+            {
+                handler(this, new MouseEventArgs(MouseButtons.None, 0, 0, 0, ((mshtml.IHTMLEventObj4)e).wheelDelta));
+            }
             return false;
         }
     }
