@@ -77,8 +77,13 @@ namespace ObvoTor.ViewModels.NoteViewModels
 		/// </summary>
 		public abstract void Clip (ClipInfoContainer clipData);
 
+		/// <summary>
+		/// The sender belongs to this note, so it is disposed with it.
+		/// </summary>
 		public virtual void Dispose ()
 		{
+			if (NoteSender != null)
+				NoteSender.Dispose ();
 		}
 
 		public event EventHandler<OperationCompletedEventArgs> Loaded;
