@@ -2,7 +2,6 @@
 // serves it here): HwndSourceHost shows its Child in an HwndSource of its own, created as a child
 // window of the host's parent window, so WPF content can sit above other hosted HWNDs.
 using System;
-using System.Collections;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,16 +22,9 @@ namespace Microsoft.DwayneNeed.Interop
 
         public HwndSourceHost()
         {
-            // The root is the top of a separate visual tree. As this host's logical child, routed
-            // events from inside (KeyDown, MouseWheel, ...) bubble on out to the host, as from a
-            // Popup; the DataContext is passed on by hand.
-            AddLogicalChild(_root);
+            // The root is the top of a separate visual tree, which inherits nothing from the
+            // host: the DataContext is passed on by hand. Input stays inside that tree.
             _root.SetBinding(DataContextProperty, new Binding("DataContext") { Source = this });
-        }
-
-        protected override IEnumerator LogicalChildren
-        {
-            get { return new object[] { _root }.GetEnumerator(); }
         }
 
         // Kept on the root, so changing it after the window exists updates what is shown.
