@@ -30,17 +30,12 @@ namespace ObvoTor.ViewModels
 			get { return _selectAllAttachmentsCommand; }
 		}
 
-		public Boolean HasAttachments
-		{
-			get { return _attachments.Count > 0; }
-		}
-
 		/// <summary>
 		/// Tells the view the list or its selection changed.
 		/// </summary>
 		public void UpdateSelectedAttachments ()
 		{
-			OnPropertyChanged ("HasAttachments");
+			OnPropertyChanged ("Attachments");
 		}
 
 		public IEnumerable<IResource> GetAttachments ()
