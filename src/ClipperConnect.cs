@@ -23,15 +23,26 @@ namespace ObvoTor
         /// </summary>
         private const int ExchangeOpenItemLimit = 250;
 
+        private static readonly string[] RibbonIds =
+        {
+            "Microsoft.Outlook.Explorer", "Microsoft.Outlook.Mail.Read", "Microsoft.Outlook.Task",
+            "Microsoft.Outlook.Appointment", "Microsoft.Outlook.MeetingRequest.Read",
+            "Microsoft.Outlook.Contact", "Microsoft.Outlook.DistributionList", "Microsoft.Outlook.Journal"
+        };
+
         private EvernoteController _controller;
         private IRibbonUI _ribbon;
         private Outlook.Explorer _explorer;
 
         public static Outlook.Application Application { get; private set; }
 
+        /// <summary>
+        /// The current user's address; an Exchange address is converted to its SMTP address.
+        /// </summary>
         public static string GetCurrentUser()
         {
-            return Application.Session.CurrentUser.Address;
+            string address = Application.Session.CurrentUser.Address;
+            return MAPIHelper.IsExchangeAddress(address) ? MAPIHelper.ExchangeToSMTP(address) : address;
         }
 
         public static bool IsOverExchangeLimit(int count)
@@ -43,6 +54,9 @@ namespace ObvoTor
         {
             Application = (Outlook.Application)application;
             _controller = new EvernoteController();
+            // Connected after start-up, Outlook does not call OnStartupComplete.
+            if (connectMode == ext_ConnectMode.ext_cm_AfterStartup)
+                OnStartupComplete(ref custom);
         }
 
         public void OnStartupComplete(ref Array custom)
@@ -70,11 +84,12 @@ namespace ObvoTor
         }
 
         /// <summary>
-        /// The same Clip and Options group serves the explorer and the mail reading inspector.
+        /// The same Clip and Options tab serves the explorer and the reading inspectors of the items
+        /// the add-in clips.
         /// </summary>
         public string GetCustomUI(string ribbonID)
         {
-            if (ribbonID != "Microsoft.Outlook.Explorer" && ribbonID != "Microsoft.Outlook.Mail.Read")
+            if (Array.IndexOf(RibbonIds, ribbonID) < 0)
                 return null;
 
             using (Stream stream = typeof(ClipperConnect).Assembly.GetManifestResourceStream("ObvoTor.Ribbon.xml"))

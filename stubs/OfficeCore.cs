@@ -17,13 +17,7 @@ namespace Microsoft.Office.Core
         void InvalidateControl(string ControlID);
     }
 
-    public enum MsoEncoding
-    {
-        msoEncodingWestern = 1252,
-        msoEncodingUnicodeLittleEndian = 1200,
-        msoEncodingAutoDetect = 50001,
-        msoEncodingUTF8 = 65001
-    }
+    public enum MsoEncoding { msoEncodingUTF8 = 65001 }
 }
 
 namespace Extensibility
@@ -39,14 +33,7 @@ namespace Extensibility
         void OnBeginShutdown(ref Array custom);
     }
 
-    public enum ext_ConnectMode
-    {
-        ext_cm_AfterStartup = 0, ext_cm_Startup = 1, ext_cm_External = 2,
-        ext_cm_CommandLine = 3, ext_cm_Solution = 4, ext_cm_UISetup = 5
-    }
+    public enum ext_ConnectMode { ext_cm_AfterStartup = 0 }
 
-    public enum ext_DisconnectMode
-    {
-        ext_dm_HostShutdown = 0, ext_dm_UserClosed = 1, ext_dm_UISetupComplete = 2, ext_dm_SolutionClosed = 3
-    }
+    public enum ext_DisconnectMode { }
 }

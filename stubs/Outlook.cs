@@ -42,12 +42,10 @@ namespace Microsoft.Office.Interop.Outlook
         public void Close(OlInspectorClose SaveMode) { }
     }
 
-    public class Inspectors : IEnumerable
+    public class Inspectors
     {
         public List<Inspector> Items { get; } = new List<Inspector>();
         public int Count => Items.Count;
-        public Inspector this[int Index] => Items[Index - 1];
-        public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
     }
 
     public class Selection : IEnumerable
@@ -62,23 +60,18 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public List<object> Items { get; } = new List<object>();
         public int Count => Items.Count;
-        public object this[int Index] => Items[Index - 1];
         public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
     }
 
     public class Recipients : IEnumerable
     {
         public List<Recipient> Items { get; } = new List<Recipient>();
-        public int Count => Items.Count;
-        public Recipient this[int Index] => Items[Index - 1];
         public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
     }
 
     public class Attachments : IEnumerable
     {
         public List<Attachment> Items { get; } = new List<Attachment>();
-        public int Count => Items.Count;
-        public Attachment this[int Index] => Items[Index - 1];
         public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
     }
 
@@ -123,7 +116,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class AddressEntry
     {
-        public string Address { get; set; }
         public ExchangeUser ExchangeUser { get; set; }  // stand-in only: what GetExchangeUser() returns
         public ExchangeUser GetExchangeUser() { return ExchangeUser; }
     }
@@ -139,6 +131,8 @@ namespace Microsoft.Office.Interop.Outlook
         public string FileName { get; set; }
         public OlAttachmentType Type { get; set; }
         public PropertyAccessor PropertyAccessor { get; set; } = new PropertyAccessor();
+        public byte[] Data { get; set; }    // stand-in only: what SaveAsFile writes
+        public void SaveAsFile(string Path) { System.IO.File.WriteAllBytes(Path, Data); }
     }
 
     public class MailItem
@@ -314,19 +308,19 @@ namespace Microsoft.Office.Interop.Outlook
         public string User4 { get; set; }
     }
 
-    public enum OlPane { olOutlookBar = 1, olFolderList = 2, olPreview = 3, olNavigationPane = 4, olToDoBar = 5 }
+    public enum OlPane { olPreview = 3 }
 
-    public enum OlInspectorClose { olSave = 0, olDiscard = 1, olPromptForSave = 2 }
+    public enum OlInspectorClose { olDiscard = 1 }
 
-    public enum OlMailRecipientType { olOriginator = 0, olTo = 1, olCC = 2, olBCC = 3 }
+    public enum OlMailRecipientType { olTo = 1, olCC = 2, olBCC = 3 }
 
-    public enum OlBodyFormat { olFormatUnspecified = 0, olFormatPlain = 1, olFormatHTML = 2, olFormatRichText = 3 }
+    public enum OlBodyFormat { olFormatPlain = 1, olFormatHTML = 2, olFormatRichText = 3 }
 
-    public enum OlAttachmentType { olByValue = 1, olByReference = 4, olEmbeddeditem = 5, olOLE = 6 }
+    public enum OlAttachmentType { olOLE = 6 }
 
     public enum OlBusyStatus { olFree = 0, olTentative = 1, olBusy = 2, olOutOfOffice = 3, olWorkingElsewhere = 4 }
 
     public enum OlImportance { olImportanceLow = 0, olImportanceNormal = 1, olImportanceHigh = 2 }
 
-    public enum OlRecurrenceState { olApptNotRecurring = 0, olApptMaster = 1, olApptOccurrence = 2, olApptException = 3 }
+    public enum OlRecurrenceState { }
 }

@@ -77,10 +77,5 @@ namespace Microsoft.Office.Interop.Word
         public void ExportFragment(string FileName, WdSaveFormat Format) { }
     }
 
-    public enum WdSaveFormat
-    {
-        wdFormatDocument = 0, wdFormatTemplate = 1, wdFormatText = 2, wdFormatRTF = 6, wdFormatUnicodeText = 7,
-        wdFormatHTML = 8, wdFormatWebArchive = 9, wdFormatFilteredHTML = 10, wdFormatXML = 11,
-        wdFormatXMLDocument = 12, wdFormatDocumentDefault = 16, wdFormatPDF = 17
-    }
+    public enum WdSaveFormat { wdFormatFilteredHTML = 10 }
 }

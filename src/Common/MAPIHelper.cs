@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Office.Interop.Outlook;
 using Exception = System.Exception;
 
@@ -10,7 +11,6 @@ namespace ObvoTor.Common
     public static class MAPIHelper
     {
         private const string PR_ATTACH_CONTENT_ID = "http://schemas.microsoft.com/mapi/proptag/0x3712001F";
-        private const string PR_ATTACH_DATA_BIN = "http://schemas.microsoft.com/mapi/proptag/0x37010102";
 
         /// <summary>
         /// An attachment is inlined when it has a content id that the body refers to.
@@ -22,18 +22,25 @@ namespace ObvoTor.Common
         }
 
         /// <summary>
-        /// Null when the data cannot be read.
+        /// Null when the data cannot be read. Saved through a temporary file, as MAPI hands large
+        /// binary properties out only as a stream.
         /// </summary>
         public static byte[] GetAttachmentData(Attachment attachment)
         {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             try
             {
-                return attachment.PropertyAccessor.GetProperty(PR_ATTACH_DATA_BIN) as byte[];
+                attachment.SaveAsFile(path);
+                return File.ReadAllBytes(path);
             }
             catch (Exception ex)
             {
                 LogWrapper.Error("Unable to read data of attachment " + attachment.FileName, ex);
                 return null;
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 

@@ -8,12 +8,5 @@ namespace ObvoTor.ViewModels
 	public class CustomDialogVM : ViewModelBase
 	{
 		public event EventHandler Close;
-
-		protected void OnClose ()
-		{
-			var handler = Close;
-			if (handler != null)
-				handler (this, EventArgs.Empty);
-		}
 	}
 }

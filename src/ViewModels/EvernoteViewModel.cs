@@ -84,13 +84,14 @@ namespace ObvoTor.ViewModels
 		}
 
 		/// <summary>
-		/// Keeps the dispatcher, asks the clipper for notebooks and tags, and starts loading the note.
+		/// Keeps the dispatcher, asks the clipper for notebooks and tags, and starts loading the note
+		/// once the window and its loading panel have rendered.
 		/// </summary>
 		public override void InitViewDispatcher (Dispatcher dispatcher)
 		{
 			base.InitViewDispatcher (dispatcher);
 			SendRequests ();
-			_note.SafeInit (dispatcher);
+			dispatcher.BeginInvoke (DispatcherPriority.Background, (Action)(() => _note.SafeInit (dispatcher)));
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Media;
 using ObvoTor.BL.Models;
 
 namespace ObvoTor.ViewModels
@@ -31,11 +30,6 @@ namespace ObvoTor.ViewModels
 		public String Name
 		{
 			get { return Attachment.FileName; }
-		}
-
-		public ImageSource Icon
-		{
-			get { return Attachment.Icon; }
 		}
 	}
 }

@@ -22,6 +22,23 @@ namespace ObvoTor.Tests
         }
 
         [Fact]
+        public void ClipTabIsOfferedWhereverClippedItemsAreRead()
+        {
+            var addIn = new ClipperConnect();
+            foreach (string ribbonId in new[] { "Microsoft.Outlook.Explorer", "Microsoft.Outlook.Task", "Microsoft.Outlook.Contact" })
+                Assert.Contains("id=\"ClipButton\"", addIn.GetCustomUI(ribbonId));
+            Assert.Null(addIn.GetCustomUI("Microsoft.Outlook.Mail.Compose"));
+        }
+
+        [Fact]
+        public void AttachmentDataIsReadThroughATemporaryFile()
+        {
+            var data = new byte[] { 0x25, 0x50, 0x44, 0x46, 0x2D };
+            Assert.Equal(data, MAPIHelper.GetAttachmentData(new Attachment { FileName = "a.pdf", Data = data }));
+            Assert.Null(MAPIHelper.GetAttachmentData(new Attachment { FileName = "unreadable.pdf" }));
+        }
+
+        [Fact]
         public void FieldsWithoutValueOrValidDateAreLeftOut()
         {
             Assert.Equal("", OLStringFormatHelper.MakeBoldFieldString("Owner", ""));

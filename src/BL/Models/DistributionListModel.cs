@@ -29,7 +29,7 @@ namespace ObvoTor.BL.Models
             for (int i = 1; i <= item.MemberCount; i++)
             {
                 Recipient member = item.GetMember(i);
-                Members.Add(OLStringFormatHelper.FormatNameWithAdress(member.Name, member.Address));
+                Members.Add(new RecipientModel(member).FormattedName);
             }
             Subject = _item.Subject ?? string.Empty;
             Subtitle = ListName;

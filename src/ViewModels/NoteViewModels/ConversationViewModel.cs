@@ -154,7 +154,12 @@ namespace ObvoTor.ViewModels.NoteViewModels
 				foreach (var mail in _mails)
 				{
 					if (mail.MailModel.IsBodyPartSelected)
+					{
+						// Only the selected part is clipped, so its attachments start unselected.
 						mail.IsSelected = null;
+						foreach (var attachment in mail.AttachmentsVM.Attachments)
+							attachment.IsSelected = false;
+					}
 					else
 						mail.IsSelected = false;
 				}

@@ -132,21 +132,25 @@ namespace ObvoTor.ViewModels.NoteViewModels
 						continue;
 					}
 
-					var noteContainer = new ENoteContainer (item.Title,
-												model.GetProcessedBody (),
-												model.Resources,
-												model.InlinedResources,
-												model.GetAuthor ());
-					NoteSender.SendNote (noteContainer, _clipData, false);
-					_sendDone.WaitOne ();
-					// A note cut short by Cancel is not counted as failed.
-					if (!_sendSuccess && !_canceled)
+					try
+					{
+						var noteContainer = new ENoteContainer (item.Title,
+													model.GetProcessedBody (),
+													model.Resources,
+													model.InlinedResources,
+													model.GetAuthor ());
+						NoteSender.SendNote (noteContainer, _clipData, false);
+						_sendDone.WaitOne ();
+						// A note cut short by Cancel is not counted as failed.
+						if (!_sendSuccess && !_canceled)
+							MarkFailed (item);
+					}
+					catch (Exception ex)
+					{
+						LogWrapper.Error ("MulticlipViewModel SendItems error", ex);
 						MarkFailed (item);
+					}
 				}
-			}
-			catch (Exception ex)
-			{
-				LogWrapper.Error ("MulticlipViewModel SendItems error", ex);
 			}
 			finally
 			{
