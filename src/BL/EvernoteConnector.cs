@@ -281,8 +281,10 @@ namespace ObvoTor.BL
                 }
 
                 // Process.Start returns before the window exists, so the loop below polls for the
-                // window instead of waiting on the process.
-                Process.Start(path);
+                // window instead of waiting on the process, whose handle is released at once.
+                using (Process.Start(path))
+                {
+                }
 
                 for (int i = 0; i < 10; i++)
                 {
@@ -324,9 +326,9 @@ namespace ObvoTor.BL
             {
                 if (key != null)
                 {
-                    // If the key exists but has no default value, GetValue returns null and
-                    // ToString throws. TryStartClipper catches that.
-                    var keyPath = key.GetValue(null).ToString();
+                    // A key without a default value gives null, which File.Exists rejects, so the
+                    // machine-wide key is tried next.
+                    var keyPath = key.GetValue(null) as string;
                     if (File.Exists(keyPath))
                         return keyPath;
                 }
@@ -337,7 +339,7 @@ namespace ObvoTor.BL
             {
                 if (key != null)
                 {
-                    var keyPath = key.GetValue(null).ToString();
+                    var keyPath = key.GetValue(null) as string;
                     if (File.Exists(keyPath))
                         return keyPath;
                 }
@@ -408,8 +410,19 @@ namespace ObvoTor.BL
 
             if (returnCode != 0 && (int) receive == kR_ENCLIPPER_PONG)
             {
-                var proc = Process.GetProcessById(targetPid);
-                LogWrapper.Debug("Using EnClipper " + targetPid + " path: " + proc.MainModule.FileName);
+                // The path is only logged; a process of other bitness or rights can't be read, and
+                // that must not fail the check.
+                try
+                {
+                    using (var proc = Process.GetProcessById(targetPid))
+                    {
+                        LogWrapper.Debug("Using EnClipper " + targetPid + " path: " + proc.MainModule.FileName);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogWrapper.Debug("Using EnClipper " + targetPid + ", path not readable: " + ex.Message);
+                }
                 return true;
             }
 

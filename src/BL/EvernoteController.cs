@@ -29,6 +29,10 @@ namespace ObvoTor.BL
         readonly SettingsHelper _settingsHelper;
         EvernoteWindow _currentClipperWindow;
         SettingsWindow _currentSettingsWindow;
+        // The window fields are set on the windows' own threads; a live thread stands for a
+        // window that is open or still being built.
+        Thread _clipUIThread;
+        Thread _settingsUIThread;
         private readonly bool MultiClipEnabled = true;
 
         private delegate void LoginDependentActionHandle(object parameter);
@@ -121,6 +125,8 @@ namespace ObvoTor.BL
         void ShowOptionsAction(object parameter)
         {
             LogWrapper.Debug("EvernoteController.ShowOptionsAction {");
+            if (_settingsUIThread != null && _settingsUIThread.IsAlive)
+                return;
             try
             {
                 OLClipperSettings currentSettings = _settingsHelper.GetSettingsItem(EvernoteRegistryData.GetLastLoginUser());
@@ -159,6 +165,7 @@ namespace ObvoTor.BL
                 };
                 settingsUIThread.SetApartmentState(ApartmentState.STA);
                 settingsUIThread.Start();
+                _settingsUIThread = settingsUIThread;
             }
             catch (Exception ex)
             {
@@ -204,6 +211,8 @@ namespace ObvoTor.BL
         void ClipExecuteAction(object context)
         {
             LogWrapper.Debug("EvernoteController.ClipExecuteAction {");
+            if (_clipUIThread != null && _clipUIThread.IsAlive)
+                return;
             try
             {
                 bool isInspector = false;
@@ -313,6 +322,7 @@ namespace ObvoTor.BL
                 };
                 ClipUIThread.SetApartmentState(ApartmentState.STA);
                 ClipUIThread.Start();
+                _clipUIThread = ClipUIThread;
             }
             catch (Exception ex)
             {

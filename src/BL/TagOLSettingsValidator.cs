@@ -22,14 +22,13 @@ namespace ObvoTor.BL
         {
             if (settings.ExplicitTags != null)
             {
-                List<string> fixedTags = settings.ExplicitTags.ToList();
+                // Trimmed first, so whitespace-only tags are removed as empty and tags that differ
+                // only by surrounding spaces count as duplicates before the count is capped.
+                List<string> fixedTags = settings.ExplicitTags.Where(tag => tag != null).Select(tag => tag.Trim()).ToList();
 
                 fixedTags.RemoveAll(String.IsNullOrEmpty);
                 fixedTags = fixedTags.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 
-                // The count is capped before trimming. Tags that are whitespace only, or that
-                // differ only by surrounding spaces, are therefore still counted and can remain as
-                // blanks or duplicates after trimming.
                 if (fixedTags.Count > MaxTagCount)
                 {
                     fixedTags.RemoveRange(MaxTagCount, fixedTags.Count - MaxTagCount);

@@ -85,7 +85,8 @@ var tempFile = outputPath + "\\" + this._tempFileNum + ".htm";
 string result;
 var selection = document.Application.Selection;
 this._filesFolderName = this._tempFileNum + document.WebOptions.FolderSuffix;
-var webOptions = document.WebOptions;
+// The web encoding is copied now; the options object itself is live and changes with the save below.
+var webEncoding = document.WebOptions.Encoding;
 var saveEncoding = document.SaveEncoding;
 // A non-empty selection is exported alone; otherwise the whole document is saved.
 if (checkSelection && selection != null && selection.Range.Start != selection.Range.End)
@@ -103,7 +104,9 @@ catch (COMException exception)
 LogWrapper.Error("GetHTMLThroughDisk exportfragment COMException, using workaround", exception);
 string xml = selection.Range.WordOpenXML;
 var wordApplication = new word.ApplicationClass();
-
+// The separate instance is quit even when inserting, saving or closing fails.
+try
+{
 object missing = Type.Missing;
 object missing1 = Type.Missing;
 object missing2 = Type.Missing;
@@ -137,17 +140,21 @@ object saveChanges = false;
 object originalLocation = Type.Missing;
 object routeDocument = Type.Missing;
 wordDocument.Close(ref saveChanges, ref originalLocation, ref routeDocument);
+}
+finally
+{
 object doNotSaveChanges = Type.Missing;
 object missing19 = Type.Missing;
 object missing20 = Type.Missing;
 wordApplication.Quit(ref doNotSaveChanges, ref missing19, ref missing20);
+}
 result = System.IO.File.ReadAllText(tempFile, Encoding.UTF8);
 }
 }
 else
 {
-// Forced to UTF-8 so the file matches the UTF-8 read below; the captured save encoding is put back
-// after saving.
+// Forced to UTF-8 so the file matches the UTF-8 read below; the captured encodings are put back
+// after saving, also when it fails.
 document.WebOptions.AllowPNG = true;
 LogWrapper.Debug("GetHTMLThroughDisk Saving whole document");
 document.WebOptions.Encoding = MsoEncoding.msoEncodingUTF8;
@@ -168,10 +175,16 @@ object missing11 = System.Reflection.Missing.Value;
 object missing12 = System.Reflection.Missing.Value;
 object missing13 = System.Reflection.Missing.Value;
 object missing14 = System.Reflection.Missing.Value;
+try
+{
 document.SaveAs(ref fileName, ref fileFormat, ref missing, ref missing2, ref missing3, ref missing4, ref missing5, ref missing6, ref missing7, ref missing8, ref missing9, ref missing10, ref missing11, ref missing12, ref missing13, ref missing14);
-document.WebOptions.Encoding = webOptions.Encoding;
+}
+finally
+{
+document.WebOptions.Encoding = webEncoding;
 document.SaveEncoding = saveEncoding;
-LogWrapper.Debug("GetHTMLThroughDisk Document web encoding: " + webOptions.Encoding + ", save encoding: " + saveEncoding);
+}
+LogWrapper.Debug("GetHTMLThroughDisk Document web encoding: " + webEncoding + ", save encoding: " + saveEncoding);
 result = File.ReadAllText(tempFile, Encoding.UTF8);
 }
 LogWrapper.Debug("GetHTMLThroughDisk html readed length: " + result.Length);
@@ -201,6 +214,8 @@ return "";
 public string GetHTMLThroughDisk(Outlook.MailItem item, out IEnumerable<string> imageFiles)
 {
 LogWrapper.Debug("GetHTMLThroughDisk with mailItem");
+// Each export lists only its own images.
+this._itemList = new List<string>();
 try
 {
 var outputPath = this._tempPathRoot + "\\" + this.TempDirectoryNum;
@@ -273,11 +288,12 @@ return m.Groups["Prefix"].Value + "\"file:///" + newPath + '"';
 // Searching the image in the cache
 LogWrapper.Debug("Searching in cache for " + matchValue);
 
+Stream cacheStream = null;
 try
 {
 OutlookCacheReader.INTERNET_CACHE_ENTRY_INFO cache;
 // Not in the export folder, so the full URL is looked up in the web cache.
-var cacheStream = OutlookCacheReader.GetUrlCacheEntry(matchValue, out cache);
+cacheStream = OutlookCacheReader.GetUrlCacheEntry(matchValue, out cache);
 if (cacheStream != null)
 {
 string extension = null;
@@ -324,6 +340,12 @@ catch (Exception ex)
 LogWrapper.Error("Error reading cache entry " + matchValue);
 LogWrapper.Error(ex);
 return m.Value; // If not, return the original match
+}
+finally
+{
+// The cache entry is an open file stream.
+if (cacheStream != null)
+cacheStream.Dispose();
 }
 }
 private bool IsCorrectImageFormat(string extension)

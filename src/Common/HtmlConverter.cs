@@ -127,14 +127,21 @@ namespace ObvoTor.Common
                         // separate Word instance, so the user's document options stay unchanged.
                         string wOpenXml = selection.Range.WordOpenXML;
                         var word = new ApplicationClass();
-                        Document doc = word.Documents.Add();
-                        doc.Paragraphs[1].Range.InsertXML(wOpenXml);
-                        doc.WebOptions.Encoding = MsoEncoding.msoEncodingUTF8;
-                        doc.WebOptions.AllowPNG = true;
-                        doc.SaveEncoding = MsoEncoding.msoEncodingUTF8;
-                        doc.SaveAs(fileName, WdSaveFormat.wdFormatFilteredHTML);
-                        doc.Close(false);
-                        word.Quit();
+                        try
+                        {
+                            Document doc = word.Documents.Add();
+                            doc.Paragraphs[1].Range.InsertXML(wOpenXml);
+                            doc.WebOptions.Encoding = MsoEncoding.msoEncodingUTF8;
+                            doc.WebOptions.AllowPNG = true;
+                            doc.SaveEncoding = MsoEncoding.msoEncodingUTF8;
+                            doc.SaveAs(fileName, WdSaveFormat.wdFormatFilteredHTML);
+                            doc.Close(false);
+                        }
+                        finally
+                        {
+                            // Quits the separate instance whether or not the export worked.
+                            word.Quit();
+                        }
 
                         html = File.ReadAllText(fileName, Encoding.UTF8);
                     }
@@ -147,10 +154,15 @@ namespace ObvoTor.Common
                     LogWrapper.Debug("GetHTMLThroughDisk Saving whole document");
                     document.WebOptions.Encoding = MsoEncoding.msoEncodingUTF8;
                     document.SaveEncoding = MsoEncoding.msoEncodingUTF8;
-                    document.SaveAs(fileName, WdSaveFormat.wdFormatFilteredHTML);
-
-                    document.WebOptions.Encoding = prevWebEncoding;
-                    document.SaveEncoding = prevSaveEncoding;
+                    try
+                    {
+                        document.SaveAs(fileName, WdSaveFormat.wdFormatFilteredHTML);
+                    }
+                    finally
+                    {
+                        document.WebOptions.Encoding = prevWebEncoding;
+                        document.SaveEncoding = prevSaveEncoding;
+                    }
                     LogWrapper.Debug(string.Format("GetHTMLThroughDisk Document web encoding: {0}, save encoding: {1}", prevWebEncoding, prevSaveEncoding));
 
                     // Must match the UTF-8 save encoding set above.
@@ -228,10 +240,11 @@ namespace ObvoTor.Common
             }
 
             LogWrapper.Debug("Searching in cache for " + patt);
+            Stream stream = null;
             try
             {
                 OutlookCacheReader.INTERNET_CACHE_ENTRY_INFO cei;
-                Stream stream = OutlookCacheReader.GetUrlCacheEntry(patt, out cei);
+                stream = OutlookCacheReader.GetUrlCacheEntry(patt, out cei);
                 if (stream != null)
                 {
                     string extension = null;
@@ -284,6 +297,14 @@ namespace ObvoTor.Common
                 LogWrapper.Error("Error reading cache entry " + patt);
                 LogWrapper.Error(ex);
                 return m.Value;
+            }
+            finally
+            {
+                // The cache entry is an open file stream.
+                if (stream != null)
+                {
+                    stream.Dispose();
+                }
             }
         }
 

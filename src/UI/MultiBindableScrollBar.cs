@@ -95,11 +95,19 @@ disableViewers = true;
 }
 }
 // One disabled viewer hides the bar; Hidden still keeps its layout space, unlike Collapsed.
+// Once no viewer is disabled, the bar takes the visibility its enabled state gives it again.
 if (disableViewers)
 {
 Visibility = Visibility.Hidden;
+_hiddenByDisabledViewer = true;
+}
+else if (_hiddenByDisabledViewer)
+{
+Visibility = (this.IsEnabled && this.AutoEnable) ? Visibility.Visible : Visibility.Collapsed;
+_hiddenByDisabledViewer = false;
 }
 }
+bool _hiddenByDisabledViewer;
 /// <summary>
 /// Event handler called when a bound ScrollViewer is scrolled
 /// </summary>
@@ -117,9 +125,10 @@ double off = 0;
 switch(this.Orientation)
 {
 case Orientation.Horizontal:
-// An offset near zero in the event falls back to the first viewer's offset. The 0.01 tolerance
-// skips viewers already in place, so scrolling them does not raise ScrollChanged again in a loop.
-if (Math.Abs(e.HorizontalOffset) > 0.01)
+// An offset near zero that the event did not scroll to falls back to the first viewer's offset. The
+// 0.01 tolerance skips viewers already in place, so scrolling them does not raise ScrollChanged
+// again in a loop.
+if (Math.Abs(e.HorizontalOffset) > 0.01 || Math.Abs(e.HorizontalChange) > 0.01)
 off = e.HorizontalOffset;
 else if (Viewers.Count > 0)
 off = Viewers[0].HorizontalOffset;
@@ -130,7 +139,7 @@ scroll.ScrollToHorizontalOffset(off);
 }
 break;
 case Orientation.Vertical:
-if (Math.Abs(e.VerticalOffset) > 0.01)
+if (Math.Abs(e.VerticalOffset) > 0.01 || Math.Abs(e.VerticalChange) > 0.01)
 off = e.VerticalOffset;
 else if (Viewers.Count > 0)
 off = Viewers[0].VerticalOffset;

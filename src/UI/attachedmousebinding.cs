@@ -40,12 +40,12 @@ namespace ObvoTor.UI
             }
         }
 
-        public static ICommand GetCommandParameter(DependencyObject obj)
+        public static object GetCommandParameter(DependencyObject obj)
         {
-            return (ICommand)obj.GetValue(CommandParameterProperty);
+            return obj.GetValue(CommandParameterProperty);
         }
 
-        public static void SetCommandParameter(DependencyObject obj, ICommand value)
+        public static void SetCommandParameter(DependencyObject obj, object value)
         {
             obj.SetValue(CommandParameterProperty, value);
         }

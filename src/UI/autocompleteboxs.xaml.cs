@@ -81,7 +81,7 @@ namespace ObvoTor.UI
         }
 
         public static readonly DependencyProperty WatermarkTextProperty =
-            DependencyProperty.RegisterAttached("WatermarkText", typeof(String), typeof(UserControl), new FrameworkPropertyMetadata("", TextChangedCallBack));
+            DependencyProperty.RegisterAttached("WatermarkText", typeof(String), typeof(UserControl), new FrameworkPropertyMetadata(""));
 
         public string WatermarkText
         {
@@ -124,6 +124,23 @@ namespace ObvoTor.UI
                 _parentWindow.LocationChanged += parentWindow_LocationChanged;
                 _parentWindow.PreviewMouseDown += _parentWindow_MouseDown;
                 _parentWindow.ModuleContentControl.PreviewMouseDown += _parentWindow_MouseDown;
+            }
+        }
+
+        /// <summary>
+        /// Drops the window handlers that Loaded added, so a control that is loaded again does not
+        /// get them twice and the window does not keep it alive.
+        /// </summary>
+        private void AutoCompleteBoxS_OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (_parentWindow != null)
+            {
+                _parentWindow.SizeChanged -= parentWindow_SizeChanged;
+                _parentWindow.Deactivated -= parentWindow_Deactivated;
+                _parentWindow.LocationChanged -= parentWindow_LocationChanged;
+                _parentWindow.PreviewMouseDown -= _parentWindow_MouseDown;
+                _parentWindow.ModuleContentControl.PreviewMouseDown -= _parentWindow_MouseDown;
+                _parentWindow = null;
             }
         }
 
@@ -324,7 +341,7 @@ namespace ObvoTor.UI
 
         private void TagList_OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && SuggestionsListBox.SelectedItem != null)
             {
                 PTextBox.Text = SuggestionsListBox.SelectedItem.ToString();
                 CompleteTagCommand.Execute(sender);

@@ -40,6 +40,12 @@ namespace ObvoTor.ViewModels
         /// </summary>
         private readonly List<ItemViewModel> _loadedItems;
         private readonly ObservableCollection<ItemViewModel> _data;
+        /// <summary>
+        /// Set on the dispatcher thread once Init has copied the staging list; items loaded after
+        /// that go straight into Data.
+        /// </summary>
+        private bool _loadedItemsCopied;
+        private Dispatcher _dispatcher;
 
         #endregion
 
@@ -159,6 +165,7 @@ namespace ObvoTor.ViewModels
         public virtual void Init(Dispatcher dispatcher)
         {
             LogWrapper.Debug("DataVMBase Init");
+            _dispatcher = dispatcher;
             try
             {
                 while (_initQueue.Count > 0)
@@ -181,14 +188,15 @@ namespace ObvoTor.ViewModels
                     }
                 }
                 // Invoke blocks until the copy is done, so clearing the staging list afterwards
-                // cannot drop items. Items whose NoteLoaded fires after this point stay in the
-                // staging list and are not shown.
+                // cannot drop items. Items whose NoteLoaded fires after this point are added to
+                // Data by item_NoteLoaded.
                 dispatcher.Invoke((Action) (() =>
                                                 {
                                                     foreach (var item in _loadedItems)
                                                     {
                                                         _data.Add(item);
                                                     }
+                                                    _loadedItemsCopied = true;
                                                 }));
                 _loadedItems.Clear();
                
@@ -216,7 +224,13 @@ namespace ObvoTor.ViewModels
             // totals match the number of items.
             if (e.Success)
             {
-                _loadedItems.Add(item);
+                _dispatcher.Invoke((Action) (() =>
+                                                 {
+                                                     if (_loadedItemsCopied)
+                                                         _data.Add(item);
+                                                     else
+                                                         _loadedItems.Add(item);
+                                                 }));
             }
             OnProgressLoading(new ProgressReportEventArgs(e.Success));
         }

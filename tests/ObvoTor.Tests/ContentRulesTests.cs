@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Microsoft.Office.Interop.Outlook;
 using ObvoTor.BL;
+using ObvoTor.BL.Models;
 using ObvoTor.Common;
 using Xunit;
 
@@ -50,6 +51,19 @@ namespace ObvoTor.Tests
             Assert.Equal("", new DateTime(4501, 1, 1).GetValidDateTime());
             Assert.Equal("", OLStringFormatHelper.GetValidDate(DateTime.MinValue));
             Assert.NotEqual("", new DateTime(2026, 3, 4, 10, 30, 0).GetValidDateTime());
+        }
+
+        [Fact]
+        public void RecipientsEqualByAddressOrNameAreKeptOnceInAHashSet()
+        {
+            var participants = new HashSet<RecipientModel>
+            {
+                new RecipientModel("Ann", "ann@x.org"),
+                new RecipientModel("Ann Lee", "ANN@x.org"),
+                new RecipientModel("ann", "ann@y.org")
+            };
+            Assert.Single(participants);
+            Assert.DoesNotContain(new RecipientModel("Bob", "bob@x.org"), participants);
         }
 
         [Fact]

@@ -49,10 +49,11 @@ namespace ObvoTor.BL.Converters
                     result.IsBodyPartSelected = true;
                     if (isPlainText)
                     {
-                        // Plain text is HTML-encoded and its newlines turned into br tags, so no
-                        // disk conversion or images are needed for it.
+                        // Plain text is HTML-encoded and its newlines, a lone carriage return
+                        // between Word paragraphs, turned into br tags, so no disk conversion or
+                        // images are needed for it.
                         result.SelectedBody = System.Web.HttpUtility.HtmlEncode(selection.Text);
-                        result.SelectedBody = result.SelectedBody.Replace(Environment.NewLine, "<br>");
+                        result.SelectedBody = result.SelectedBody.Replace(Environment.NewLine, "<br>").Replace("\r", "<br>");
                     }
                     else
                     {

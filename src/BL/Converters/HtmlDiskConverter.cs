@@ -226,14 +226,19 @@ namespace ObvoTor.BL.Converters
 
                     document.WebOptions.Encoding = MsoEncoding.msoEncodingUTF8;
                     document.SaveEncoding = MsoEncoding.msoEncodingUTF8;
-                    document.SaveAs(filePath, WdSaveFormat.wdFormatFilteredHTML);
-
-                    // restore word options
-                    document.SaveEncoding = savedEncoding;
-                    document.WebOptions.Encoding = savedWebEncoding;
-                    document.WebOptions.AllowPNG = savedAllowPng;
-                    // Restores the dirty flag, because SaveAs marks the document saved.
-                    document.Saved = isSaved;
+                    try
+                    {
+                        document.SaveAs(filePath, WdSaveFormat.wdFormatFilteredHTML);
+                    }
+                    finally
+                    {
+                        // restore word options, also when the save fails
+                        document.SaveEncoding = savedEncoding;
+                        document.WebOptions.Encoding = savedWebEncoding;
+                        document.WebOptions.AllowPNG = savedAllowPng;
+                        // Restores the dirty flag, because SaveAs marks the document saved.
+                        document.Saved = isSaved;
+                    }
                     LogWrapper.Debug("GetHTMLThroughDisk Document web encoding: " + documentOptions.Encoding + ", save encoding: " + savedEncoding);
                     documentOptions = null;
                     content = File.ReadAllText(filePath, Encoding.UTF8);
@@ -321,6 +326,7 @@ namespace ObvoTor.BL.Converters
             LogWrapper.Debug("Searching in cache for " + link);
 
             // try to extract image from cache        
+            Stream stream = null;
             try
             {
                 // Made anew for every match, so the hash lookup finds no earlier entry, and every
@@ -329,7 +335,7 @@ namespace ObvoTor.BL.Converters
 
 
                 OutlookCacheReader.INTERNET_CACHE_ENTRY_INFO cacheItemInfo;
-                var stream = OutlookCacheReader.GetUrlCacheEntry(link, out cacheItemInfo);
+                stream = OutlookCacheReader.GetUrlCacheEntry(link, out cacheItemInfo);
 
                 if (stream != null)
                 {
@@ -380,6 +386,14 @@ namespace ObvoTor.BL.Converters
                 LogWrapper.Error("Error reading cache entry " + link);
                 LogWrapper.Error(ex);
                 return m.Value;
+            }
+            finally
+            {
+                // The cache entry is an open file stream.
+                if (stream != null)
+                {
+                    stream.Dispose();
+                }
             }
         }
 

@@ -58,8 +58,9 @@ namespace ObvoTor.BL.EvernoteResponseParser
                         {
                             // Each problem's text is taken from the node right after its start
                             // tag; an empty or whitespace-only problem is skipped, and a problem
-                            // holding child markup is not read as text.
-                            if (xmlReader.Name == "problem")
+                            // holding child markup is not read as text. End tags and empty
+                            // elements are passed by, so the read does not swallow the next tag.
+                            if (xmlReader.NodeType == XmlNodeType.Element && !xmlReader.IsEmptyElement && xmlReader.Name == "problem")
                             {
                                 xmlReader.Read();
 

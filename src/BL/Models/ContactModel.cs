@@ -204,6 +204,8 @@ namespace ObvoTor.BL.Models
             try
             {
                 OriginalBody = GetOriginalBody();
+                // A retried Init replaces the converter of the failed one.
+                DisposeConverter();
                 _converter = new HtmlConverterWrapper();
 
                 InitBodyFromInspector();
@@ -230,6 +232,7 @@ namespace ObvoTor.BL.Models
             {
                 LogWrapper.Error("Error on OutlookContactModel InitBodyFromInspector.", e);
                 loadFailed = true;
+                Body = null;
                 OnLoaded(LocalizationManager.GetLocalisationString("Str_COMError"),
                          Utils.GenerateInvalidCastMessage(e));
             }
@@ -353,6 +356,7 @@ namespace ObvoTor.BL.Models
             strbuilder.Append(CreatePhones());
             strbuilder.Append(CreateAddresses());
             strbuilder.Append(CreateFooter());
+            strbuilder.Append("</div>");
             return strbuilder.ToString();
         }
 
@@ -390,8 +394,8 @@ namespace ObvoTor.BL.Models
         private string CreateHeader()
         {
             StringBuilder strbuilder = new StringBuilder();
-            // The outer wrapper div opens only when there is a picture, yet the closing tag below
-            // is always written. Keep the open and close counts in mind when editing.
+            // The outer wrapper div opens only when there is a picture, and is closed below only
+            // then. Keep the open and close counts in mind when editing.
             if (HasPicture)
             {
                 strbuilder.Append("<div style=\"position:relative;\">");
@@ -411,7 +415,10 @@ namespace ObvoTor.BL.Models
             strbuilder.Append(OLStringFormatHelper.MakeBoldFieldString("Web Page", WebPage));
             strbuilder.Append(OLStringFormatHelper.MakeBoldFieldString("IM address", IMAddress));
             strbuilder.Append("</div>");
-            strbuilder.Append("</div>");
+            if (HasPicture)
+            {
+                strbuilder.Append("</div>");
+            }
             strbuilder.Append("<br>");
             return strbuilder.ToString();
         }

@@ -76,6 +76,8 @@ namespace ObvoTor.BL.Models
                 // attachment detection.
                 OriginalBody = GetOriginalBody();
 
+                // A retried Init replaces the converter of the failed one.
+                DisposeConverter();
                 _converter = new HtmlConverterWrapper();
 
                 InitBodyFromInspector();
@@ -100,6 +102,7 @@ namespace ObvoTor.BL.Models
             {
                 LogWrapper.Error("Error on OutlookContactModel InitBodyFromInspector.", cEx);
                 
+                Body = null;
                 OnLoaded(LocalizationManager.GetLocalisationString("Str_COMError"), Utils.GenerateInvalidCastMessage(cEx));
             }
             catch (Exception ex)
@@ -200,33 +203,41 @@ namespace ObvoTor.BL.Models
 
                 foreach (Attachment item in attachments)
                 {
-                    LogWrapper.Debug(string.Format("Attachment {0} Type={1}", item.DisplayName, item.Type));
-
-                    if (MAPIHelper.IsInlinedAttachment(item, OriginalBody))
+                    // One attachment that can't be read is skipped; the others are still added.
+                    try
                     {
-                        // With the Word converter, inline images already come with the converted
-                        // body, so adding them again would duplicate them.
-                        if (!Config.UseWordConverter)
+                        LogWrapper.Debug(string.Format("Attachment {0} Type={1}", item.DisplayName, item.Type));
+
+                        if (MAPIHelper.IsInlinedAttachment(item, OriginalBody))
                         {
-                            LogWrapper.Debug("adding as inlined resource");
-                            ResourceAttachment resource = ResourceAttachment.CreateResourceAttachment(item);
-                            if (resource != null && !InlinedResources.Contains(resource))
+                            // With the Word converter, inline images already come with the
+                            // converted body, so adding them again would duplicate them.
+                            if (!Config.UseWordConverter)
                             {
-                                InlinedResources.Add(resource);
+                                LogWrapper.Debug("adding as inlined resource");
+                                ResourceAttachment resource = ResourceAttachment.CreateResourceAttachment(item);
+                                if (resource != null && !InlinedResources.Contains(resource))
+                                {
+                                    InlinedResources.Add(resource);
+                                }
+                            }
+                        }
+                        else
+                        {
+                            LogWrapper.Debug("adding as resource");
+                            if (IsCorrectAttachment(item))
+                            {
+                                ResourceAttachment resource = ResourceAttachment.CreateResourceAttachment(item);
+                                if (resource != null && !Resources.Contains(resource))
+                                {
+                                    Resources.Add(resource);
+                                }
                             }
                         }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        LogWrapper.Debug("adding as resource");
-                        if (IsCorrectAttachment(item))
-                        {
-                            ResourceAttachment resource = ResourceAttachment.CreateResourceAttachment(item);
-                            if (resource != null && !Resources.Contains(resource))
-                            {
-                                Resources.Add(resource);
-                            }
-                        }
+                        LogWrapper.Warn("Attachment skipped", ex);
                     }
                 }
             }
@@ -344,8 +355,8 @@ namespace ObvoTor.BL.Models
         private string ProcessBody(string body)
         {
             // The dictionary maps each inline resource's content id, or its file name when it has
-            // none, to its file name. Two resources with the same key make ToDictionary throw.
-            body = Config.UseWordConverter ? pr.RemoveImgSrcFolderPaths(body) : pr.RemoveImgSrcCiDs(body, InlinedResources.ToDictionary(item => item.AttachmentCid ?? item.FileName, item => item.FileName));
+            // none, to its file name; of two resources with the same key the first is kept.
+            body = Config.UseWordConverter ? pr.RemoveImgSrcFolderPaths(body) : pr.RemoveImgSrcCiDs(body, InlinedResources.GroupBy(item => item.AttachmentCid ?? item.FileName).ToDictionary(group => group.Key, group => group.First().FileName));
             
             if (!Config.AppendFieldsOnInit)
             {

@@ -84,8 +84,7 @@ namespace ObvoTor.BL.Models
 
         /// <summary>
         /// Matches on address or on name, both ignoring case, so two entries with different
-        /// addresses but the same name are equal. The hash uses only the address, with case, so
-        /// equal objects can hash differently.
+        /// addresses but the same name are equal.
         /// </summary>
         public bool Equals(RecipientModel other)
         {
@@ -96,9 +95,9 @@ namespace ObvoTor.BL.Models
 
         public override int GetHashCode()
         {
-// ReSharper disable ConditionIsAlwaysTrueOrFalse
-            return _address == null ? 0 : _address.GetHashCode();
-// ReSharper restore ConditionIsAlwaysTrueOrFalse
+            // Equal recipients may share only their name or only their address, in any case, so
+            // they can only be kept together by one hash for all.
+            return 0;
         }
 
         public override string ToString()

@@ -64,14 +64,15 @@ namespace ObvoTor.BL.Senders
 		/// </summary>
 		public void SendList(List<ItemViewModel> notes, ClipInfoContainer data = null)
 		{
-			// A fresh wait handle is created per batch, since CleanUp closes the previous one.
-			wh = new AutoResetEvent(false);
-					  
 			LogWrapper.Debug("MultiNoteSenderHelper SendList");
 			if (_working)
 			{
 				throw new InvalidOperationException("Another send is in progress!");
 			}
+
+			// A fresh wait handle is created per batch, since CleanUp closes the previous one; a
+			// refused call leaves the running batch's handle alone.
+			wh = new AutoResetEvent(false);
 
 			try
 			{
@@ -130,12 +131,22 @@ namespace ObvoTor.BL.Senders
 
 					ItemViewModel internalNote = _nonloadedNotes.Dequeue();
 
-					if (InitItem(internalNote))
+					// An item that throws while loading or sending counts as an error, and the
+					// rest are still sent.
+					try
 					{
-						if (!_canceled)
+						if (InitItem(internalNote))
 						{
-							Sender.SendNote(internalNote, _data);
+							if (!_canceled)
+							{
+								Sender.SendNote(internalNote, _data);
+							}
 						}
+					}
+					catch (Exception e)
+					{
+						LogWrapper.Error("MultiNoteSenderHelper item error", e);
+						_errorsCount++;
 					}
 
 					// Each item is disposed whether it loaded, was sent or failed, so its COM

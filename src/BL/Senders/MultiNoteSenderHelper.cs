@@ -93,35 +93,46 @@ namespace ObvoTor.BL.Senders
                         break;
                     }
                     var note = _nonloadedNotes.Dequeue();
-                    if (note.IsComplete)
+                    // An item that throws while loading or sending counts as an error, and the
+                    // rest are still sent.
+                    try
                     {
-                        LogWrapper.Debug("MultiNoteSenderHelper skipping note init: " + note.GetTitle());
-                    }
-                    else
-                    {
-                        if (Utils.IsNewOutlookVersion())
+                        if (note.IsComplete)
                         {
-                            note.NoteLoaded += OnNoteLoaded;
-                            // On newer Outlook versions initialisation must run on the captured
-                            // thread; the load handler counts failures.
-                            _outlookThreadDispatcher.Invoke(new Action(() =>
-                            {
-                                note.Init(null);
-                            }));
+                            LogWrapper.Debug("MultiNoteSenderHelper skipping note init: " + note.GetTitle());
                         }
                         else
                         {
-                            note.Init(null);
+                            // The load handler counts failures, on every Outlook version.
+                            note.NoteLoaded += OnNoteLoaded;
+                            if (Utils.IsNewOutlookVersion())
+                            {
+                                // On newer Outlook versions initialisation must run on the
+                                // captured thread.
+                                _outlookThreadDispatcher.Invoke(new Action(() =>
+                                {
+                                    note.Init(null);
+                                }));
+                            }
+                            else
+                            {
+                                note.Init(null);
+                            }
+                            UpdateLoadingDialog();
                         }
-                        UpdateLoadingDialog();
+                        if (note.IsComplete)
+                        {
+                            Sender.SendNote(note, _data);
+                        }
+                        else
+                        {
+                            LogWrapper.Debug("MultiNoteSenderHelper skipping note sending, note is not complete.");
+                        }
                     }
-                    if (note.IsComplete)
+                    catch (Exception ex)
                     {
-                        Sender.SendNote(note, _data);
-                    }
-                    else
-                    {
-                        LogWrapper.Debug("MultiNoteSenderHelper skipping note sending, note is not complete.");
+                        LogWrapper.Error("MultiNoteSenderHelper item error", ex);
+                        _errorsCount++;
                     }
                     // Capped at total minus one because the dialog shows done plus one, so the
                     // last item reads "n of n" rather than n+1.

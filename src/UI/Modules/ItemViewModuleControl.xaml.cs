@@ -22,9 +22,11 @@ namespace ObvoTor.UI.Modules
                 ViewModel = vm;
                 vm.Loaded += OnNoteLoaded;
                 // On unload, every browser in _browsers is disposed and the list is cleared. The
-                // control is not usable after that.
+                // control is not usable after that, and a later unload does nothing.
                 Unloaded += (s, e) =>
                     {
+                        if (vm == null)
+                            return;
                         vm.Dispose();
                         vm.Loaded -= OnNoteLoaded;
                         vm = null;

@@ -36,9 +36,12 @@ namespace ObvoTor.UI.Modules
                 ViewModel = vm;
                 vm.Loaded += OnVMLoaded;
                 // Teardown on Unloaded disposes the view model and every hosted browser, so the
-                // control cannot be shown again after it is unloaded once.
+                // control cannot be shown again after it is unloaded once; a later unload finds
+                // nothing left to tear down.
                 Unloaded += (s, e) =>
                 {
+                    if (vm == null)
+                        return;
                     vm.Dispose();
                     vm.Loaded -= OnVMLoaded;
                     vm = null;

@@ -354,9 +354,10 @@ namespace ObvoTor.ViewModels.ItemWrappers
 			{
 				foreach (Attachment attachment in attachments)
 				{
-					// The MAPI content-id property; an attachment whose id appears in the HTML
-					// body is an inline image and is skipped here.
-					var attCid = (string) attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001F");
+					// The MAPI content-id property, null when the attachment has none; an
+					// attachment whose id appears in the HTML body is an inline image and is
+					// skipped here.
+					var attCid = MAPIHelper.GetAttachmentCid(attachment);
 					LogWrapper.Debug("Attachment " + attachment.DisplayName + " ID=" + (string.IsNullOrEmpty(attCid) ? "empty" : attCid));
 					if (string.IsNullOrEmpty(attCid) || !selectedMailItem.HTMLBody.Contains(attCid))
 					{

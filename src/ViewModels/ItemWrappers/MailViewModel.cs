@@ -187,39 +187,46 @@ namespace ObvoTor.ViewModels.ItemWrappers
                         Document message = (Document)inspector.WordEditor;
 
                         var selection = message.Application.Selection;
-
-                        fullBody = _htmlConverter.GetHtmlThroughDisk(message, out imageFiles);
-                        
-                        // A selection whose start equals its end is a bare caret, so it is treated
-                        // as no selection and the full body is clipped.
-                        if (selection != null && selection.Range.Start != selection.Range.End)
+                        // The editor objects are released even when converting or saving throws.
+                        try
                         {
-                            this.TextSelected = true;
-                            _isSelected = null;
+                            fullBody = _htmlConverter.GetHtmlThroughDisk(message, out imageFiles);
 
-                            if (_item.BodyFormat == OlBodyFormat.olFormatPlain)
+                            // A selection whose start equals its end is a bare caret, so it is
+                            // treated as no selection and the full body is clipped.
+                            if (selection != null && selection.Range.Start != selection.Range.End)
                             {
-                                 // Plain-text selections are HTML-encoded and their line breaks
-                                 // turned into <br> so the note keeps its lines.
-                                 _selectedPart = HttpUtility.HtmlEncode(selection.Text);
-                                _selectedPart = _selectedPart.Replace(Environment.NewLine, "<br>");
-                            } 
-                            else
+                                this.TextSelected = true;
+                                _isSelected = null;
+
+                                if (_item.BodyFormat == OlBodyFormat.olFormatPlain)
+                                {
+                                     // Plain-text selections are HTML-encoded and their line breaks
+                                     // turned into <br> so the note keeps its lines; Word ends a
+                                     // paragraph of the selection with a lone carriage return.
+                                     _selectedPart = HttpUtility.HtmlEncode(selection.Text);
+                                    _selectedPart = _selectedPart.Replace(Environment.NewLine, "<br>").Replace("\r", "<br>");
+                                } 
+                                else
+                                {
+                                    _selectedPart = _htmlConverter.GetHtmlThroughDisk(message, out selectedImageFiles, true);
+                                }
+                            }
+
+                            SaveItem();
+                        }
+                        finally
+                        {
+                            if (DisposeInspector)
                             {
-                                _selectedPart = _htmlConverter.GetHtmlThroughDisk(message, out selectedImageFiles, true);
+                                if (selection != null)
+                                    Marshal.ReleaseComObject(selection);
+                                Marshal.ReleaseComObject(message);
+                                Marshal.ReleaseComObject(inspector);
+                                message = null;
+                                inspector = null;
                             }
                         }
-
-                        SaveItem();
-
-                        if (DisposeInspector)
-                        {
-                            Marshal.ReleaseComObject(message);
-                            Marshal.ReleaseComObject(inspector);
-                            message = null;
-                            inspector = null;
-                        }
-                        
                     };
 
                     // Runs the COM work on the Outlook thread; fullBody and the image lists are
