@@ -95,19 +95,17 @@ disableViewers = true;
 }
 }
 // One disabled viewer hides the bar; Hidden still keeps its layout space, unlike Collapsed.
-// Once no viewer is disabled, the bar takes the visibility its enabled state gives it again.
+// Only this sets Hidden, so once no viewer is disabled the bar takes the visibility its enabled state
+// gives it again.
 if (disableViewers)
 {
 Visibility = Visibility.Hidden;
-_hiddenByDisabledViewer = true;
 }
-else if (_hiddenByDisabledViewer)
+else if (Visibility == Visibility.Hidden)
 {
 Visibility = (this.IsEnabled && this.AutoEnable) ? Visibility.Visible : Visibility.Collapsed;
-_hiddenByDisabledViewer = false;
 }
 }
-bool _hiddenByDisabledViewer;
 /// <summary>
 /// Event handler called when a bound ScrollViewer is scrolled
 /// </summary>
