@@ -190,14 +190,14 @@ namespace ObvoTor.ViewModels
                 // Invoke blocks until the copy is done, so clearing the staging list afterwards
                 // cannot drop items. Items whose NoteLoaded fires after this point are added to
                 // Data by item_NoteLoaded.
-                dispatcher.Invoke((Action) (() =>
+                dispatcher.Invoke(() =>
                                                 {
                                                     foreach (var item in _loadedItems)
                                                     {
                                                         _data.Add(item);
                                                     }
                                                     _loadedItemsCopied = true;
-                                                }));
+                                                });
                 _loadedItems.Clear();
                
                 OnFinishLoading(new OperationCompletedEventArgs(true, ""));
@@ -224,13 +224,13 @@ namespace ObvoTor.ViewModels
             // totals match the number of items.
             if (e.Success)
             {
-                _dispatcher.Invoke((Action) (() =>
+                _dispatcher.Invoke(() =>
                                                  {
                                                      if (_loadedItemsCopied)
                                                          _data.Add(item);
                                                      else
                                                          _loadedItems.Add(item);
-                                                 }));
+                                                 });
             }
             OnProgressLoading(new ProgressReportEventArgs(e.Success));
         }

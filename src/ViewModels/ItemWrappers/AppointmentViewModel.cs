@@ -56,26 +56,26 @@ namespace ObvoTor.ViewModels.ItemWrappers
             StringBuilder sb = new StringBuilder();
             // If the model is not an AppointmentModel, only the separator and the body are
             // returned.
-            AppointmentModel am = _model as AppointmentModel;
-            if (am != null)
+            AppointmentModel model = _model as AppointmentModel;
+            if (model != null)
             {
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Subject", am.Subject));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Location", am.Location));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Subject", model.Subject));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Location", model.Location));
                 // Start and end dates are written only when valid, so unset dates do not appear as
                 // placeholder values.
-                if (OLStringFormatHelper.IsValidDate(am.StartDate))
+                if (OLStringFormatHelper.IsValidDate(model.StartDate))
                 {
-                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("Start date", OLStringFormatHelper.GetValidDateTime(am.StartDate)));
+                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("Start date", OLStringFormatHelper.GetValidDateTime(model.StartDate)));
                 }
-                if (OLStringFormatHelper.IsValidDate(am.EndDate))
+                if (OLStringFormatHelper.IsValidDate(model.EndDate))
                 {
-                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("End date", OLStringFormatHelper.GetValidDateTime(am.EndDate)));
+                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("End date", OLStringFormatHelper.GetValidDateTime(model.EndDate)));
                 }
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Busy status", OLStringFormatHelper.GetBusyStatus(am.BusyStatus)));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Category", am.Categories));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("All Day Event", am.AllDayEvent ? "Yes" : "No"));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Importance", OLStringFormatHelper.GetImportance(am.Importance)));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Required", am.Required));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Busy status", OLStringFormatHelper.GetBusyStatus(model.BusyStatus)));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Category", model.Categories));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("All Day Event", model.AllDayEvent ? "Yes" : "No"));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Importance", OLStringFormatHelper.GetImportance(model.Importance)));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Required", model.Required));
             }
 
             // A horizontal rule separates the field block from the original content.

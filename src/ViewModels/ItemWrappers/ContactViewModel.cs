@@ -87,9 +87,9 @@ namespace ObvoTor.ViewModels.ItemWrappers
 			{
 				if (attachment.Type != OlAttachmentType.olOLE && attachment.FileName == "ContactPicture.jpg")
 				{
-					ResourceAttachment rAtt = ResourceAttachment.CreateResourceAttachment(attachment);
-					contactPicPath = _htmlConverter.SaveFileToTempFolder(rAtt);
-					AttachmentsVM.InlinedAttachments.Add(rAtt);
+					ResourceAttachment pictureAttachment = ResourceAttachment.CreateResourceAttachment(attachment);
+					contactPicPath = _htmlConverter.SaveFileToTempFolder(pictureAttachment);
+					AttachmentsVM.InlinedAttachments.Add(pictureAttachment);
 					break;
 				}
 			}

@@ -135,30 +135,30 @@ namespace ObvoTor.ViewModels.ItemWrappers
 		/// </summary>
 		public void UpdateSelectedMail()
 		{
-			bool bHasTrue = false;
-			bool bHasFalse = false;
+			bool hasTrue = false;
+			bool hasFalse = false;
 			foreach (MailViewModel msgVM in MailsList)
 			{
 				if (msgVM.IsSelected == true)
-					bHasTrue = true;
+					hasTrue = true;
 				else if (msgVM.IsSelected == false)
-					bHasFalse = true;
+					hasFalse = true;
 				else
 				{
-					bHasTrue = true;
-					bHasFalse = true;
+					hasTrue = true;
+					hasFalse = true;
 				}
 
-				if (bHasTrue && bHasFalse)
+				if (hasTrue && hasFalse)
 					break;
 			}
-			if (bHasTrue && bHasFalse)
+			if (hasTrue && hasFalse)
 			{
 				this.IsChecked = null;
 			}
 			else
 			{
-				IsChecked = bHasTrue;
+				IsChecked = hasTrue;
 			}
 		}
 
@@ -232,8 +232,7 @@ namespace ObvoTor.ViewModels.ItemWrappers
 				// the starting mail is used.
 				if (!LoadStartItemOnly && Utils.IsNewOutlookVersion())
 				{
-					var list = GetConversationEmails(this._item);
-					items.AddRange(list);
+					items.AddRange(GetConversationEmails(this._item));
 				}
 				else
 				{
@@ -296,27 +295,26 @@ namespace ObvoTor.ViewModels.ItemWrappers
 		/// </summary>
 		private void InitMail(Dispatcher dispatcher, MailItem mail)
 		{
-			MailViewModel mv = null;
-			Action a = () =>
+			MailViewModel mailVM = null;
+			Action addMail = () =>
 			{
-				mv = new MailViewModel(mail) {CleanHTML = true, KeepConvertedFiles = true, ParseAttachments = false};
-				mv.Init(dispatcher);
+				mailVM = new MailViewModel(mail) {CleanHTML = true, KeepConvertedFiles = true, ParseAttachments = false};
+				mailVM.Init(dispatcher);
 
-				MailsList.Add(mv);
+				MailsList.Add(mailVM);
 			};
 
-			Utils.SafeInvoke(dispatcher, a, "addMail");
+			Utils.SafeInvoke(dispatcher, addMail, "addMail");
 
 			// Participants
-			if (!string.IsNullOrEmpty(mv.MailModel.Sender.Name) && !_conversationParticipants.Contains(mv.MailModel.Sender))
-				_conversationParticipants.Add(mv.MailModel.Sender);
+			if (!string.IsNullOrEmpty(mailVM.MailModel.Sender.Name) && !_conversationParticipants.Contains(mailVM.MailModel.Sender))
+				_conversationParticipants.Add(mailVM.MailModel.Sender);
 
-			foreach (RecipientModel recipient in mv.MailModel.Recipients)
+			foreach (RecipientModel recipient in mailVM.MailModel.Recipients)
 			{
-				var list = _conversationParticipants;
 				// A participant recorded by name but without an address is replaced by a recipient
 				// of the same name that has one, so the entry with the address is kept.
-				var recipientProxy = list.Find(m => m.Name == recipient.Name && string.IsNullOrEmpty(m.Address));
+				var recipientProxy = _conversationParticipants.Find(m => m.Name == recipient.Name && string.IsNullOrEmpty(m.Address));
 				if (recipientProxy != null)
 				{
 					_conversationParticipants.Remove(recipientProxy);
@@ -329,28 +327,28 @@ namespace ObvoTor.ViewModels.ItemWrappers
 			}
 
 			// Attachments
-			IEnumerable<ResourceAttachment> attlist = GetCorrectAttachments(dispatcher, mail, mv);
+			IEnumerable<ResourceAttachment> attlist = GetCorrectAttachments(dispatcher, mail, mailVM);
 
-			Action aa = () =>
+			Action addAttachments = () =>
 			{
 				foreach (var attModel in attlist)
 				{
 					// Attachments of a message with selected text start unselected, matching that
 					// message's partial selection.
-					ItemAttachmentViewModel newAttVM = new ItemAttachmentViewModel(attModel, true) {AttachmentSelected = !mv.TextSelected};
+					ItemAttachmentViewModel newAttVM = new ItemAttachmentViewModel(attModel, true) {AttachmentSelected = !mailVM.TextSelected};
 					AttachmentsVM.Attachments.Add(newAttVM);
 				}
 			};
 
-			Utils.SafeInvoke(dispatcher, aa, "addAttachments");
+			Utils.SafeInvoke(dispatcher, addAttachments, "addAttachments");
 		}
 
-		private IEnumerable<ResourceAttachment> GetCorrectAttachments(Dispatcher dispatcher, MailItem selectedMailItem, MailViewModel mv)
+		private IEnumerable<ResourceAttachment> GetCorrectAttachments(Dispatcher dispatcher, MailItem selectedMailItem, MailViewModel mailVM)
 		{
 			LogWrapper.Debug("MailConversationViewModel GetCorrectAttachments {");
 			var result = new List<ResourceAttachment>();
 			var attachments = selectedMailItem.Attachments;
-			Action a = () =>
+			Action collectAttachments = () =>
 			{
 				foreach (Attachment attachment in attachments)
 				{
@@ -363,7 +361,7 @@ namespace ObvoTor.ViewModels.ItemWrappers
 					{
 						LogWrapper.Debug("Adding as an attachment");
 
-						var att = ResourceAttachment.CreateResourceAttachment(attachment, mv.MailModel.Sender.Name, mv.MailModel.DateReceived);
+						var att = ResourceAttachment.CreateResourceAttachment(attachment, mailVM.MailModel.Sender.Name, mailVM.MailModel.DateReceived);
 						// Duplicates within one message are dropped, relying on ResourceAttachment
 						// equality.
 						if (att != null && !result.Contains(att))
@@ -373,9 +371,9 @@ namespace ObvoTor.ViewModels.ItemWrappers
 			};
 
 			if (dispatcher != null)
-				dispatcher.Invoke(a);
+				dispatcher.Invoke(collectAttachments);
 			else
-				a();
+				collectAttachments();
 
 			LogWrapper.Debug("} MailConversationViewModel GetCorrectAttachments");
 
@@ -410,8 +408,7 @@ namespace ObvoTor.ViewModels.ItemWrappers
 						{
 							if (rootItem is MailItem)
 							{
-								var mailItem = rootItem as MailItem;
-								list.Add(mailItem);
+								list.Add(rootItem as MailItem);
 							}
 							// Recursion continues through non-mail roots as well, so mails below
 							// them are still collected.
@@ -460,15 +457,14 @@ namespace ObvoTor.ViewModels.ItemWrappers
 
 			if (childItems.Count > 0)
 			{
-				foreach (var dchild in childItems)
+				foreach (var child in childItems)
 				{
-					if (dchild is MailItem)
+					if (child is MailItem)
 					{
-						var mailItem = dchild as MailItem;
-						conversationEmails.Add(mailItem);
+						conversationEmails.Add(child as MailItem);
 						// Only mail children are followed further down, so mails nested under
 						// non-mail items are not reached.
-						EnumerateConversation(dchild, conversation, conversationEmails);
+						EnumerateConversation(child, conversation, conversationEmails);
 					}
 				}
 			}

@@ -25,10 +25,10 @@ namespace ObvoTor.ViewModels.ItemWrappers
             _item = item;
             // Takes the 16x16 tile at x=50 from the shared icon sheet.
             Icon = new CroppedBitmap(new BitmapImage(new System.Uri(IconSheetPath)), new Int32Rect(50, 0, 16, 16));
-            var tm = new TaskModel(item);
-            Title = tm.Subject;
-            Subtitle = OLStringFormatHelper.GetValidDateTime(tm.StartDate) + "—" + OLStringFormatHelper.GetValidDateTime(tm.DueDate);
-            _model = tm;
+            var taskModel = new TaskModel(item);
+            Title = taskModel.Subject;
+            Subtitle = OLStringFormatHelper.GetValidDateTime(taskModel.StartDate) + "—" + OLStringFormatHelper.GetValidDateTime(taskModel.DueDate);
+            _model = taskModel;
         }
 
 
@@ -55,28 +55,28 @@ namespace ObvoTor.ViewModels.ItemWrappers
         protected override string AppendFields(string body)
         {
             var sb = new StringBuilder();
-            var m = _model as TaskModel;
+            var model = _model as TaskModel;
 
             sb.Append(OLStringFormatHelper.MakeBoldFieldString("Subject", Title));
-            if (m != null)
+            if (model != null)
             {
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Owner", m.Owner));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Categories", m.Categories));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Complete", m.Complete ? "Yes" : "No"));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Owner", model.Owner));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Categories", model.Categories));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Complete", model.Complete ? "Yes" : "No"));
                 // Dates failing the validity check are left out rather than shown.
-                if (OLStringFormatHelper.IsValidDate(m.StartDate))
+                if (OLStringFormatHelper.IsValidDate(model.StartDate))
                 {
-                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("Start date", OLStringFormatHelper.GetValidDateTime(m.StartDate)));
+                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("Start date", OLStringFormatHelper.GetValidDateTime(model.StartDate)));
                 }
-                if (OLStringFormatHelper.IsValidDate(m.DueDate))
+                if (OLStringFormatHelper.IsValidDate(model.DueDate))
                 {
-                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("Due date", OLStringFormatHelper.GetValidDateTime(m.DueDate)));
+                    sb.Append(OLStringFormatHelper.MakeBoldFieldString("Due date", OLStringFormatHelper.GetValidDateTime(model.DueDate)));
                 }
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Importance", OLStringFormatHelper.GetImportance(m.Importance)));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Importance", OLStringFormatHelper.GetImportance(model.Importance)));
                 // Work values are appended as minutes, e.g. 90 shows as "90 minutes".
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Actual work", m.ActualWork + " minutes"));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Total work", m.TotalWork + " minutes"));
-                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Completion", m.PercentComplete + "%"));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Actual work", model.ActualWork + " minutes"));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Total work", model.TotalWork + " minutes"));
+                sb.Append(OLStringFormatHelper.MakeBoldFieldString("Completion", model.PercentComplete + "%"));
             }
             sb.Append("<hr /><br>");
             sb.Append(body);

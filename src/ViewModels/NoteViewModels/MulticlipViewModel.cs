@@ -59,10 +59,10 @@ namespace ObvoTor.ViewModels.NoteViewModels
 			{
 				var model = item.Model;
 				model.Loaded += model_Loaded;
-				Utils.SafeInvoke (dispatcher, (Action)(() =>
+				Utils.SafeInvoke (dispatcher, () =>
 					{
 						model.Init ();
-					}), "MulticlipViewModel ModelInit");
+					}, "MulticlipViewModel ModelInit");
 			}
 		}
 
@@ -96,12 +96,12 @@ namespace ObvoTor.ViewModels.NoteViewModels
 			_canceled = false;
 			_errorsCount = 0;
 
-			Utils.SafeInvoke (_dispatcher, (Action)(() =>
+			Utils.SafeInvoke (_dispatcher, () =>
 				{
 					_loadingDialog = new LoadingDialog ("", true);
 					_loadingDialog.Canceled += loadingDialog_Canceled;
 					_loadingDialog.Show ();
-				}), "MulticlipViewModel ShowLoadingDialog");
+				}, "MulticlipViewModel ShowLoadingDialog");
 
 			// STA, because the models hold Outlook COM objects.
 			var thread = new Thread (SendItems) { IsBackground = true };
@@ -164,10 +164,10 @@ namespace ObvoTor.ViewModels.NoteViewModels
 				if (_errorsCount > 0)
 				{
 					message = String.Format ("{0} item{1} haven't been clipped.", _errorsCount, _errorsCount > 1 ? "s" : "");
-					Utils.SafeInvoke (_dispatcher, (Action)(() =>
+					Utils.SafeInvoke (_dispatcher, () =>
 						{
 							MessageWindow.ShowWindow (message);
-						}), "MulticlipViewModel ShowErrors");
+						}, "MulticlipViewModel ShowErrors");
 				}
 				OnFinishSend (_errorsCount == 0, message);
 			}

@@ -124,7 +124,7 @@ namespace ObvoTor.ViewModels.NoteViewModels
 			{
 				// Attachments are added through the dispatcher captured in SafeInit, then all are
 				// selected before the selection is refreshed.
-				Utils.SafeInvoke (_dispatcher, (Action)(() =>
+				Utils.SafeInvoke (_dispatcher, () =>
 				{
 					foreach (var resource in _model.Resources)
 					{
@@ -132,7 +132,7 @@ namespace ObvoTor.ViewModels.NoteViewModels
 					}
 					AttachmentsVM.SelectAllAttachmentsCommand.Execute (null);
 					AttachmentsVM.UpdateSelectedAttachments ();
-				}), "SimpleItemViewModel AddAttachments");
+				}, "SingleItemViewModel AddAttachments");
 			}
 
 			OnFinishLoading (_model.IsLoaded, _modelError, e.AlertBoxContent);
@@ -157,10 +157,10 @@ namespace ObvoTor.ViewModels.NoteViewModels
 			// neither missed nor handled without a dispatcher.
 			_model.Loaded += _model_Loaded;
 			_dispatcher = dispatcher;
-			Utils.SafeInvoke (dispatcher, (Action)(() =>
+			Utils.SafeInvoke (dispatcher, () =>
 				{
 					_model.Init ();
-				}), "SingleItemViewModel ModelInit");
+				}, "SingleItemViewModel ModelInit");
 		}
 
 		public override void Clip (ClipInfoContainer clipData)
