@@ -43,16 +43,16 @@ private readonly int _tempDirectoryNum;
 private readonly string _tempPathRoot = Path.Combine(Path.GetTempPath(), TempDirectoryName);
 private string _filesFolderName;
 private int _lastImageFilenum;
-private List<string> _itemList = new List<string>();
+private List<string> _imageFiles = new List<string>();
 public HTMLConverter()
 {
-var i = 0;
+var directoryNum = 0;
 // Takes the lowest unused number, e.g. if folders 0 and 1 exist this instance uses 2.
-while (System.IO.Directory.Exists(System.IO.Path.Combine(this._tempPathRoot, i.ToString(System.Globalization.CultureInfo.InvariantCulture))))
+while (System.IO.Directory.Exists(System.IO.Path.Combine(this._tempPathRoot, directoryNum.ToString(System.Globalization.CultureInfo.InvariantCulture))))
 {
-i++;
+directoryNum++;
 }
-this._tempDirectoryNum = i;
+this._tempDirectoryNum = directoryNum;
 System.IO.Directory.CreateDirectory(System.IO.Path.Combine(this._tempPathRoot, this.TempDirectoryNum));
 }
 /// <summary>
@@ -77,7 +77,7 @@ LogWrapper.Error(exception);
 public string GetHTMLThroughDisk(word.Document document, out IEnumerable<string> imageFiles, bool checkSelection = true)
 {
 LogWrapper.Debug("GetHTMLThroughDisk with document");
-this._itemList = new List<string>();
+this._imageFiles = new List<string>();
 try
 {
 string outputPath = this._tempPathRoot + "\\" + this.TempDirectoryNum;
@@ -143,10 +143,10 @@ wordDocument.Close(ref saveChanges, ref originalLocation, ref routeDocument);
 }
 finally
 {
-object doNotSaveChanges = Type.Missing;
+object saveChangesOnQuit = Type.Missing;
 object missing19 = Type.Missing;
 object missing20 = Type.Missing;
-wordApplication.Quit(ref doNotSaveChanges, ref missing19, ref missing20);
+wordApplication.Quit(ref saveChangesOnQuit, ref missing19, ref missing20);
 }
 result = System.IO.File.ReadAllText(tempFile, Encoding.UTF8);
 }
@@ -198,7 +198,7 @@ if (!System.IO.Directory.Exists(Path.Combine(outputPath, this._filesFolderName))
 System.IO.Directory.CreateDirectory(outputPath + "\\" + this._filesFolderName);
 
 result = regexImg.Replace(result, this.MatchImg); //Just replace all the images here, don't use fake links
-imageFiles = this._itemList;
+imageFiles = this._imageFiles;
 // Advanced only after success, so the next export gets new file names.
 this._tempFileNum++;
 return result;
@@ -215,14 +215,13 @@ public string GetHTMLThroughDisk(Outlook.MailItem item, out IEnumerable<string> 
 {
 LogWrapper.Debug("GetHTMLThroughDisk with mailItem");
 // Each export lists only its own images.
-this._itemList = new List<string>();
+this._imageFiles = new List<string>();
 try
 {
 var outputPath = this._tempPathRoot + "\\" + this.TempDirectoryNum;
 var tempFile = outputPath + "\\" + this._tempFileNum + ".htm";
 // Outlook writes the HTML in the mail's internet code page, so it is read back with that encoding.
-var internetCodePage = item.InternetCodepage;
-var currentEncoding = Encoding.GetEncoding(internetCodePage);
+var currentEncoding = Encoding.GetEncoding(item.InternetCodepage);
 LogWrapper.Debug("file: " + tempFile + " encoding: " );
 item.SaveAs(tempFile, Outlook.OlSaveAsType.olHTML);
 this._filesFolderName = this._tempFileNum + ".files";
@@ -245,7 +244,7 @@ result = regexIECReplacer.Replace(result, tagToChange);
 result = regexVMLReplacer.Replace(result, "");
 result = regexIfReplacer.Replace(result, "${Tag}");
 
-imageFiles = this._itemList;
+imageFiles = this._imageFiles;
 this._tempFileNum++;
 return result;
 }
@@ -279,7 +278,7 @@ if (System.IO.File.Exists(sourcePath))
 if (System.IO.File.Exists(newPath))
 System.IO.File.Delete(newPath);
 System.IO.File.Move(sourcePath, newPath);
-this._itemList.Add(newPath);
+this._imageFiles.Add(newPath);
 }
 // The link is rewritten even when the source file does not exist.
 return m.Groups["Prefix"].Value + "\"file:///" + newPath + '"';
@@ -327,7 +326,7 @@ System.IO.File.WriteAllBytes(newname, bytes);
 else
 newname = images[imageHashCode];
 this._lastImageFilenum++;
-this._itemList.Add(newname);
+this._imageFiles.Add(newname);
 return m.Groups["Prefix"].Value + @"""" + "file:///" + newname + '"'; // Replace for the new filepath
 }
 LogWrapper.Warn("No file extension found in " + m.Value);
@@ -360,8 +359,7 @@ public string MakeFakeLinks(string html)
 try
 {
 var regexUrlDeleter = new Regex(@"file:/*?.:.([^""]+(/|\\))*", RegexOptions.None);
-var result = regexUrlDeleter.Replace(html, "");
-return result;
+return regexUrlDeleter.Replace(html, "");
 }
 catch (Exception ex)
 {

@@ -47,7 +47,7 @@ namespace ObvoTor.Common
         private readonly string _tempPathRoot = Path.Combine(Path.GetTempPath(),TempDirectoryName);
         private string _filesFolderName;
 
-        private List<string> _itemList = new List<string>();
+        private List<string> _imageFiles = new List<string>();
         private int _lastImageFilenum;
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace ObvoTor.Common
         public string GetHtmlThroughDisk(Document document, out IEnumerable<string> imageFiles, bool checkSelection = true)
         {
             LogWrapper.Debug("GetHTMLThroughDisk with document");
-            _itemList = new List<string>();
+            _imageFiles = new List<string>();
             try
             {
                 string dir = Path.Combine(_tempPathRoot, TempDirectoryNum);
@@ -182,10 +182,10 @@ namespace ObvoTor.Common
                     // Word saved no images.
                     Directory.CreateDirectory(Path.Combine(dir, _filesFolderName));
                 }
-                // Runs per img tag; it fills _itemList, which is what imageFiles returns.
-                html = regex.Replace(html, new MatchEvaluator(MatchAndRenameImagesSrc));
+                // Runs per img tag; it fills _imageFiles, which is what imageFiles returns.
+                html = regex.Replace(html, MatchAndRenameImagesSrc);
 
-                imageFiles = _itemList;
+                imageFiles = _imageFiles;
                 _tempFileNum++;
 
                 return html;
@@ -209,14 +209,14 @@ namespace ObvoTor.Common
             // New on each call, so duplicate detection only applies within a single image.
             Dictionary<string, string> hashFilenames = new Dictionary<string, string>();
 
-            Regex check = new Regex(_filesFolderName + @"\/(?<File>.*)");
-            string patt = m.Groups["Link"].Value;
-            Match res = check.Match(patt);
+            Regex filesFolderRegex = new Regex(_filesFolderName + @"\/(?<File>.*)");
+            string link = m.Groups["Link"].Value;
+            Match fileMatch = filesFolderRegex.Match(link);
             string filesFolder = Path.GetFullPath(Path.Combine(Path.Combine(_tempPathRoot, TempDirectoryNum), _filesFolderName));
             // Rejects paths like "../x" that would resolve outside the images folder.
-            if (res.Success && IsInsideFolder(filesFolder, Path.Combine(filesFolder, res.Groups["File"].Value)))
+            if (fileMatch.Success && IsInsideFolder(filesFolder, Path.Combine(filesFolder, fileMatch.Groups["File"].Value)))
             {
-                string filename = Path.Combine(Path.Combine(Path.Combine(_tempPathRoot, TempDirectoryNum), _filesFolderName), res.Groups["File"].Value);
+                string filename = Path.Combine(Path.Combine(Path.Combine(_tempPathRoot, TempDirectoryNum), _filesFolderName), fileMatch.Groups["File"].Value);
                 string dir = Path.GetDirectoryName(filename);
                 string file = Path.GetFileName(filename);
                 
@@ -231,7 +231,7 @@ namespace ObvoTor.Common
                             File.Delete(replacedFilename);
                         }
                         File.Move(filename, replacedFilename);
-                        _itemList.Add(replacedFilename);
+                        _imageFiles.Add(replacedFilename);
                     }
                     // The link is rewritten even when the file is missing, pointing at the name it
                     // would have had.
@@ -239,18 +239,18 @@ namespace ObvoTor.Common
                 }
             }
 
-            LogWrapper.Debug("Searching in cache for " + patt);
+            LogWrapper.Debug("Searching in cache for " + link);
             Stream stream = null;
             try
             {
-                OutlookCacheReader.INTERNET_CACHE_ENTRY_INFO cei;
-                stream = OutlookCacheReader.GetUrlCacheEntry(patt, out cei);
+                OutlookCacheReader.INTERNET_CACHE_ENTRY_INFO cacheEntryInfo;
+                stream = OutlookCacheReader.GetUrlCacheEntry(link, out cacheEntryInfo);
                 if (stream != null)
                 {
                     string extension = null;
                     // The extension is the text after the last dot of the whole URL, so a query
                     // string after it makes it fail the check.
-                    String[] splited = patt.Split(new[] { '.' });
+                    String[] splited = link.Split(new[] { '.' });
                     if (splited.Length > 1)
                     {
                         extension = IsCorrectImageFormat(splited.Last()) ? splited.Last() : null;
@@ -284,7 +284,7 @@ namespace ObvoTor.Common
                             name = hashFilenames[md5];
                         }
                         _lastImageFilenum++;
-                        _itemList.Add(name);
+                        _imageFiles.Add(name);
                         return m.Groups["Prefix"].Value + "\"file:///" + name + '"';
                     }
                     LogWrapper.Warn("No file extension found in " + m.Value);
@@ -294,7 +294,7 @@ namespace ObvoTor.Common
             }
             catch (Exception ex)
             {
-                LogWrapper.Error("Error reading cache entry " + patt);
+                LogWrapper.Error("Error reading cache entry " + link);
                 LogWrapper.Error(ex);
                 return m.Value;
             }
@@ -344,8 +344,7 @@ namespace ObvoTor.Common
             {
                 // only for local files
                 Regex regex = new Regex(@"file:/*?.:.([^""]+(/|\\))*", RegexOptions.None);
-                string after = regex.Replace(html, "");
-                return after;
+                return regex.Replace(html, "");
             }
             catch (Exception e)
             {

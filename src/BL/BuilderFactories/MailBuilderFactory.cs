@@ -32,13 +32,12 @@ namespace ObvoTor.BL.BuilderFactories
             }
             else
             {
-                var vm = new MailViewModel(this._item)
+                this.VM = new MailViewModel(this._item)
                              {
                                  DisposeInspector = true,
                                  CleanHTML = true,
                                  UseDispatcherForAttachments = config.UseDispatcherForAttachments
                              };
-                this.VM = vm;
             }
         }
     }

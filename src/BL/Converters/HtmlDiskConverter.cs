@@ -73,7 +73,7 @@ namespace ObvoTor.BL.Converters
 
         private readonly string _tempPathRoot;
 
-        private List<string> _itemList = new List<string>();
+        private List<string> _imageFiles = new List<string>();
 
         #endregion
 
@@ -138,7 +138,7 @@ namespace ObvoTor.BL.Converters
         public string GetHtmlThroughDisk(Document document, out IEnumerable<string> imageFiles, bool checkSelection = true)
         {
             LogWrapper.Debug("GetHTMLThroughDisk with document");
-            _itemList = new List<string>();
+            _imageFiles = new List<string>();
             try
             {
                 var pathRoot = Path.Combine(_tempPathRoot, TempDirectoryNum);
@@ -260,7 +260,7 @@ namespace ObvoTor.BL.Converters
 
                 content = Utils.ImgSrcRegex.Replace(content, MatchAndRenameImagesSrc);
 
-                imageFiles = _itemList;
+                imageFiles = _imageFiles;
 
                 // Moved on only after success, so the next conversion writes a new N.htm and
                 // images folder.
@@ -313,7 +313,7 @@ namespace ObvoTor.BL.Converters
                             File.Delete(fileNew);
                         }
                         File.Move(imagePath, fileNew);
-                        _itemList.Add(fileNew);
+                        _imageFiles.Add(fileNew);
 
                     }
                     // The link is rewritten even if the file was missing, and then it points to a
@@ -369,7 +369,7 @@ namespace ObvoTor.BL.Converters
                         }
 
                         _lastImageFilenum++;
-                        _itemList.Add(fullPath);
+                        _imageFiles.Add(fullPath);
                         return m.Groups["Prefix"].Value + "\"file:///" + fullPath + "\"";
 
                     }
