@@ -32,11 +32,9 @@ namespace ObvoTor.UI
         {
             InputBinding inputBinding = d as InputBinding;
 
-            ICommand newValue = e.NewValue as ICommand;
-
             if (inputBinding != null)
             {
-                inputBinding.Command = newValue;
+                inputBinding.Command = e.NewValue as ICommand;
             }
         }
 

@@ -183,10 +183,10 @@ namespace ObvoTor.UI
             var parent = VisualTreeHelper.GetParent(obj);
             while (parent != null)
             {
-                var tmp = VisualTreeHelper.GetParent(parent);
-                if (tmp == null)
+                var nextParent = VisualTreeHelper.GetParent(parent);
+                if (nextParent == null)
                     break;
-                parent = tmp;
+                parent = nextParent;
             }
             return parent;
         }
@@ -231,14 +231,13 @@ namespace ObvoTor.UI
         /// The text box binding is Explicit, so UpdateTarget is the only way a BoxText value set
         /// from outside reaches PTextBox.
         /// </summary>
-        private static void TextChangedCallBack(DependencyObject property, DependencyPropertyChangedEventArgs args)
+        private static void TextChangedCallBack(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {
-            var autoComplete = (AutoCompleteBoxS)property;
+            var autoComplete = (AutoCompleteBoxS)d;
             if (autoComplete != null)
             {
                 autoComplete.CheckSuggestions(((String)args.NewValue));
-                var be = autoComplete.PTextBox.GetBindingExpression(TextBox.TextProperty);
-                be.UpdateTarget();
+                autoComplete.PTextBox.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
             }
         }
 
@@ -335,8 +334,7 @@ namespace ObvoTor.UI
         /// </summary>
         private void PTextBox_OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            var be = PTextBox.GetBindingExpression(TextBox.TextProperty);
-            be.UpdateSource();
+            PTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
         }
 
         private void TagList_OnPreviewKeyDown(object sender, KeyEventArgs e)

@@ -8,7 +8,7 @@ namespace ObvoTor.UI
 {
     public partial class GreetingsWindow
     {
-        private readonly DispatcherTimer _dt;
+        private readonly DispatcherTimer _closeTimer;
         private bool _shown, _closing, _finalClosing;
         private readonly DoubleAnimation _show;
         private readonly DoubleAnimationUsingKeyFrames _hide;
@@ -22,7 +22,7 @@ namespace ObvoTor.UI
             if (parentHWND != IntPtr.Zero)
             {
                 // Setting Owner ties the pop-up to the host window.
-                var wih = new WindowInteropHelper(this) { Owner = parentHWND };
+                new WindowInteropHelper(this) { Owner = parentHWND };
             }
 
             Deactivated += GreetingsWindow_Deactivated;
@@ -37,8 +37,8 @@ namespace ObvoTor.UI
             // This constructor starts the timer at once, so it is stopped until deactivation. Four
             // seconds outlasts the three-second fade, so the window is fully transparent when it
             // closes.
-            _dt = new DispatcherTimer(new TimeSpan(0, 0, 4), DispatcherPriority.Background, Timer_Tick, Dispatcher);
-            _dt.Stop();
+            _closeTimer = new DispatcherTimer(new TimeSpan(0, 0, 4), DispatcherPriority.Background, Timer_Tick, Dispatcher);
+            _closeTimer.Stop();
             // Once closing has begun, the timer and button skip a second Close call.
             Closing += (o, args) => { _finalClosing = true; };
         }
@@ -47,7 +47,7 @@ namespace ObvoTor.UI
         {
             if (_closing)
             {
-                _dt.Stop();
+                _closeTimer.Stop();
                 _closing = false;
                 // Clearing the animation lets the local value below take effect; a running
                 // animation would override it.
@@ -61,14 +61,14 @@ namespace ObvoTor.UI
             if (!_closing)
             {
                 BeginAnimation(OpacityProperty, _hide);
-                _dt.Start();
+                _closeTimer.Start();
                 _closing = true;
             }
         }
 
         private void Timer_Tick(object sender, EventArgs e)
         {
-            _dt.Stop();
+            _closeTimer.Stop();
             if (_closing && !_finalClosing)
             {
                 Close();

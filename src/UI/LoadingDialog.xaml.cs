@@ -30,7 +30,7 @@ namespace ObvoTor.UI
 		public LoadingDialog(string message)
 		{
 			InitializeComponent();
-			this.MessageTextBox.Text = message;
+			this.MessageTextBlock.Text = message;
             ResizeMode = ResizeMode.NoResize;
 		}
 
@@ -41,7 +41,7 @@ namespace ObvoTor.UI
 	        {
 	            this.CancelButton.Visibility = Visibility.Visible;
 	        }
-	        this.MessageTextBox.Text = message;
+	        this.MessageTextBlock.Text = message;
 	        ResizeMode = ResizeMode.NoResize;
 	    }
 
@@ -53,10 +53,10 @@ namespace ObvoTor.UI
 			if (!this.Dispatcher.CheckAccess())
 			{
 				this.Dispatcher.Invoke(DispatcherPriority.Render,
-					new System.Threading.ThreadStart(() => this.MessageTextBox.Text = message));
+					new System.Threading.ThreadStart(() => this.MessageTextBlock.Text = message));
 			}
 			else
-				this.MessageTextBox.Text = message;
+				this.MessageTextBlock.Text = message;
 		}
 
 	    /// <summary>

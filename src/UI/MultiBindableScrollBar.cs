@@ -15,10 +15,10 @@ public class MultiBindableScrollBar : ScrollBar
 /// <summary>
 /// Construct with given orientation
 /// </summary>
-/// <param name="o"></param>
-public MultiBindableScrollBar(Orientation o):this()
+/// <param name="orientation"></param>
+public MultiBindableScrollBar(Orientation orientation):this()
 {
-Orientation = o;
+Orientation = orientation;
 }
 public MultiBindableScrollBar()
 {
@@ -119,7 +119,7 @@ if (Math.Abs(this.ViewportSize) < 0.001)
 {
 this.Resize();
 }
-double off = 0;
+double offset = 0;
 switch(this.Orientation)
 {
 case Orientation.Horizontal:
@@ -127,28 +127,28 @@ case Orientation.Horizontal:
 // 0.01 tolerance skips viewers already in place, so scrolling them does not raise ScrollChanged
 // again in a loop.
 if (Math.Abs(e.HorizontalOffset) > 0.01 || Math.Abs(e.HorizontalChange) > 0.01)
-off = e.HorizontalOffset;
+offset = e.HorizontalOffset;
 else if (Viewers.Count > 0)
-off = Viewers[0].HorizontalOffset;
+offset = Viewers[0].HorizontalOffset;
 foreach (ScrollViewer scroll in Viewers)
 {
-if (Math.Abs(scroll.HorizontalOffset - off) > 0.01)
-scroll.ScrollToHorizontalOffset(off);
+if (Math.Abs(scroll.HorizontalOffset - offset) > 0.01)
+scroll.ScrollToHorizontalOffset(offset);
 }
 break;
 case Orientation.Vertical:
 if (Math.Abs(e.VerticalOffset) > 0.01 || Math.Abs(e.VerticalChange) > 0.01)
-off = e.VerticalOffset;
+offset = e.VerticalOffset;
 else if (Viewers.Count > 0)
-off = Viewers[0].VerticalOffset;
+offset = Viewers[0].VerticalOffset;
 foreach (ScrollViewer scroll in Viewers)
 {
-if (Math.Abs(scroll.VerticalOffset - off) > 0.01)
-scroll.ScrollToVerticalOffset(off);
+if (Math.Abs(scroll.VerticalOffset - offset) > 0.01)
+scroll.ScrollToVerticalOffset(offset);
 }
 break;
 }
-this.Value = off;
+this.Value = offset;
 // Left unhandled so ScrollChanged keeps routing to other listeners.
 e.Handled = false;
 }

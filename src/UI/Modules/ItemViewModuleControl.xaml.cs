@@ -217,20 +217,20 @@ namespace ObvoTor.UI.Modules
 
         private void BrowserInitialization(object sender, EventArgs e)
         {
-            var whost = sender as System.Windows.Forms.Integration.WindowsFormsHost;
-            if (whost == null || whost.Child == null)
+            var host = sender as System.Windows.Forms.Integration.WindowsFormsHost;
+            if (host == null || host.Child == null)
             {
                 return;
             }
 
-            var wb = whost.Child as ActiveWebBrowser;
+            var wb = host.Child as ActiveWebBrowser;
             if (wb == null)
             {
                 return;
             }
             // The browser starts at the same width ResizeBrowsers later uses.
             wb.Width = (int)ActualWidth - 80;
-            var body = whost.Tag as string;
+            var body = host.Tag as string;
             if (body != null)
             {
                 // AllowNavigationOnce lets exactly this DocumentText load through.
@@ -307,10 +307,10 @@ namespace ObvoTor.UI.Modules
         /// </summary>
         private void ScrollMainFor(int delta)
         {
-            var evnt = new MouseWheelEventArgs(System.Windows.Input.Mouse.PrimaryDevice, 0, delta);
-            evnt.RoutedEvent = System.Windows.Input.Mouse.MouseWheelEvent;
-            evnt.Source = MainScroll;
-            MainScroll.RaiseEvent(evnt);
+            var forwardedArgs = new MouseWheelEventArgs(System.Windows.Input.Mouse.PrimaryDevice, 0, delta);
+            forwardedArgs.RoutedEvent = System.Windows.Input.Mouse.MouseWheelEvent;
+            forwardedArgs.Source = MainScroll;
+            MainScroll.RaiseEvent(forwardedArgs);
         }
 
         public void OnNoteLoaded(object sender, OperationCompletedEventArgs e)

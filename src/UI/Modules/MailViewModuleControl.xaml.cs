@@ -45,22 +45,22 @@ namespace ObvoTor.UI.Modules
                     vm.Dispose();
                     vm.Loaded -= OnVMLoaded;
                     vm = null;
-                    foreach (WebBrowerScrollInfo c in _browsers)
+                    foreach (WebBrowerScrollInfo browser in _browsers)
                     {
-                        c.WebBrowser.Dispose();
+                        browser.WebBrowser.Dispose();
                     }
 
                     _browsers.Clear();
-                    HWND_SH.Dispose();
+                    HwndHost.Dispose();
                 };
                 InitializeComponent();
 
                 MainVScrollBar.IsVisibleChanged += ScrollBar_IsVisibleChanged;
                 MainHScrollBar.IsVisibleChanged += ScrollBar_IsVisibleChanged;
                 MainVScrollBar.AddScrollViewer(MainScroll);
-                HWND_SH.MouseWheel += (o, e) => ScrollMainFor(e.Delta);
+                HwndHost.MouseWheel += (o, e) => ScrollMainFor(e.Delta);
 
-                HWND_SH.KeyDown += HwndHostKeyDown;
+                HwndHost.KeyDown += HwndHostKeyDown;
 
                 // Focus is deferred to Input priority because SubjectTextBox is not yet in a
                 // visual tree that can take keyboard focus while the constructor runs.
@@ -169,10 +169,10 @@ namespace ObvoTor.UI.Modules
                 return;
             }
 
-            var s = host.Parent as ScrollViewer;
-            if (s != null)
+            var scrollViewer = host.Parent as ScrollViewer;
+            if (scrollViewer != null)
             {
-                MainHScrollBar.AddScrollViewer(s);
+                MainHScrollBar.AddScrollViewer(scrollViewer);
             }
             browser.MouseWheel += webBrowser_MouseWheel;
             browser.PreviewKeyDown += wb_PreviewKeyDown;
@@ -204,18 +204,18 @@ namespace ObvoTor.UI.Modules
                 {
                     if (wb.Document != null && wb.Document.Body != null)
                     {
-                        int w = wb.Document.Body.ScrollRectangle.Width;
+                        int width = wb.Document.Body.ScrollRectangle.Width;
 
                         // Content wider than the browser means it cannot reflow, so that width
                         // becomes a floor that ResizeBrowsers keeps.
-                        if (w > wb.Width)
+                        if (width > wb.Width)
                         {
-                            wb.Width = w;
+                            wb.Width = width;
                             // Find returns null if the browser was never registered in
                             // WindowsFormsHost_ChildChanged.
-                            WebBrowerScrollInfo scrollInfo = _browsers.Find(w2 => w2.WebBrowser == wb);
+                            WebBrowerScrollInfo scrollInfo = _browsers.Find(w => w.WebBrowser == wb);
                             scrollInfo.HaveMinimalWidth = true;
-                            scrollInfo.MinimalWidth = w;
+                            scrollInfo.MinimalWidth = width;
                         }
                     }
                 }
@@ -234,8 +234,8 @@ namespace ObvoTor.UI.Modules
         {
             try
             {
-                var avw = (int) ActualWidth - 80;
-                _maxControlWidth = avw;
+                var maxWidth = (int) ActualWidth - 80;
+                _maxControlWidth = maxWidth;
                 foreach (WebBrowerScrollInfo info in _browsers)
                 {
                     ActiveWebBrowser wb = info.WebBrowser;
@@ -262,9 +262,9 @@ namespace ObvoTor.UI.Modules
                                     }
                                 }
 
-                                if (!info.HaveMinimalWidth || (info.MinimalWidth < avw))
+                                if (!info.HaveMinimalWidth || (info.MinimalWidth < maxWidth))
                                 {
-                                    wb.Width = avw;
+                                    wb.Width = maxWidth;
                                 }
                                 else
                                 {
@@ -279,9 +279,7 @@ namespace ObvoTor.UI.Modules
                                 }
                                 else
                                 {
-                                    WebBrowerScrollInfo scrollInfo =
-                                        _browsers.Find(w => w.WebBrowser == wb);
-                                    scrollInfo.Host.Margin = new Thickness(0, 0,
+                                    _browsers.Find(w => w.WebBrowser == wb).Host.Margin = new Thickness(0, 0,
                                                                            _maxControlWidth - wb.Width, 0);
                                 }
                                 info.Host.InvalidateArrange();
@@ -317,7 +315,7 @@ namespace ObvoTor.UI.Modules
             if (!_viewerOpened)
             {
                 LoadingDummy.Visibility = Visibility.Collapsed;
-                HWND_SH.Visibility = Visibility.Visible;
+                HwndHost.Visibility = Visibility.Visible;
                 MainVScrollBar.Resize();
                 MainScroll.ScrollToTop();
                 MainHScrollBar.Visibility = Visibility.Visible;
