@@ -159,10 +159,10 @@ namespace ObvoTor.BL.Models
             User4 = item.User4;
 
             Subtitle = FullName;
-            string[] strs = {Email1Address, PrimaryTelephoneNumber, CompanyName};
+            string[] subtitleParts = {Email1Address, PrimaryTelephoneNumber, CompanyName};
             Subtitle =
                 string.Join(", ",
-                            strs.Where(s => !string.IsNullOrEmpty(s)).ToArray());
+                            subtitleParts.Where(s => !string.IsNullOrEmpty(s)).ToArray());
         }
 
         #endregion
@@ -216,11 +216,11 @@ namespace ObvoTor.BL.Models
 
                 if (Config.AppendFieldsOnInit)
                 {
-                    string asTable = GetBodyFields();
+                    string bodyFields = GetBodyFields();
                     // The field summary is prepended to both the selected part and the full body
                     // so that either one, when clipped, starts with the contact details.
-                    SelectedPart = asTable + SelectedPart;
-                    Body = asTable + Body;
+                    SelectedPart = bodyFields + SelectedPart;
+                    Body = bodyFields + Body;
                 }
 
                 if (Config.ParseAttachments)

@@ -101,8 +101,7 @@ namespace ObvoTor.BL.Models
                     case OlBodyFormat.olFormatPlain:
                         // Encoding happens before newlines become <br/>, otherwise the inserted
                         // tags would be escaped too.
-                        var text = HttpUtility.HtmlEncode(_item.Body);
-                        return text.Replace("\n", "<br/>");
+                        return HttpUtility.HtmlEncode(_item.Body).Replace("\n", "<br/>");
                     case OlBodyFormat.olFormatHTML:
                         return _item.HTMLBody;
                     // Rich-text bodies are read through HTMLBody as well.
@@ -178,8 +177,7 @@ namespace ObvoTor.BL.Models
                         {
                             if (item is MailItem)
                             {
-                                MailItem mailItem = item as MailItem;
-                                mailItems.Add(mailItem);
+                                mailItems.Add(item as MailItem);
                             }
 
                             // Runs for non-mail root items too, so mail beneath them is still
@@ -256,8 +254,7 @@ namespace ObvoTor.BL.Models
                 {
                     if (child is MailItem)
                     {
-                        MailItem childMailItem = child as MailItem;
-                        conversationEmails.Add(childMailItem);
+                        conversationEmails.Add(child as MailItem);
                         EnumerateConversation(child, conversation, conversationEmails);
                     }
                 }

@@ -7,7 +7,6 @@ using ObvoTor.Common;
 using ObvoTor.UI;
 using Microsoft.Office.Interop.Outlook;
 using Exception = System.Exception;
-using pr = ObvoTor.Common.Utils;
 
 namespace ObvoTor.BL.Models
 {
@@ -112,19 +111,19 @@ namespace ObvoTor.BL.Models
                 // Body is cleared so callers cannot use a half-built body after a failed load.
                 Body = null;
 
-                string sException;
+                string messageKey;
                 // Only the low 16 bits of the HRESULT are compared, so the disk-full code matches
                 // whatever facility the high bits carry.
-                if (ex is System.IO.IOException && (Marshal.GetHRForException(ex) & 0xFFFF) == pr.HResultDiskFull)
+                if (ex is System.IO.IOException && (Marshal.GetHRForException(ex) & 0xFFFF) == Utils.HResultDiskFull)
                 {
-                    sException = "Str_NoSpaceError";
+                    messageKey = "Str_NoSpaceError";
                 }
                 else
                 {
-                    sException = "Str_COMError";
+                    messageKey = "Str_COMError";
                 }
 
-                OnLoaded(LocalizationManager.GetLocalisationString(sException) + " " + ex.Message);
+                OnLoaded(LocalizationManager.GetLocalisationString(messageKey) + " " + ex.Message);
             }
 
             LogWrapper.Debug("} OutlookItemModel Init");
@@ -142,7 +141,7 @@ namespace ObvoTor.BL.Models
 
             if (Config.UseWordConverter)
             {
-                int added = ClipperConnect.Application.Inspectors.Count;
+                int inspectorsCount = ClipperConnect.Application.Inspectors.Count;
 
                 using (OutlookInspectorWrapper wrapper = GetInspector())
                 {
@@ -150,7 +149,7 @@ namespace ObvoTor.BL.Models
                     data = _converter.GetBodyDataFromWord(document, IsPlainTextItem);
                 }
 
-                LogWrapper.Debug(string.Format("Inspectors count: {0}", added));
+                LogWrapper.Debug(string.Format("Inspectors count: {0}", inspectorsCount));
             }
 
             if(data == null || !data.IsCorrect)
@@ -356,7 +355,7 @@ namespace ObvoTor.BL.Models
         {
             // The dictionary maps each inline resource's content id, or its file name when it has
             // none, to its file name; of two resources with the same key the first is kept.
-            body = Config.UseWordConverter ? pr.RemoveImgSrcFolderPaths(body) : pr.RemoveImgSrcCiDs(body, InlinedResources.GroupBy(item => item.AttachmentCid ?? item.FileName).ToDictionary(group => group.Key, group => group.First().FileName));
+            body = Config.UseWordConverter ? Utils.RemoveImgSrcFolderPaths(body) : Utils.RemoveImgSrcCiDs(body, InlinedResources.GroupBy(item => item.AttachmentCid ?? item.FileName).ToDictionary(group => group.Key, group => group.First().FileName));
             
             if (!Config.AppendFieldsOnInit)
             {
@@ -372,7 +371,7 @@ namespace ObvoTor.BL.Models
             // unchanged.
             if (Environment.OSVersion.Version.Major == 5)
             {
-                body = pr.RemoveImgSrcAbouts(body);
+                body = Utils.RemoveImgSrcAbouts(body);
             }
             return body;
         }

@@ -67,8 +67,7 @@ namespace ObvoTor.BL.Models
         {
             // Read errors from the file propagate to the caller.
             byte[] attachmentData = File.ReadAllBytes(path);
-            string fileName = Path.GetFileName(path);
-            return CreateResourceAttachment(attachmentData, fileName);
+            return CreateResourceAttachment(attachmentData, Path.GetFileName(path));
         }
 
         public static ResourceAttachment CreateResourceAttachment(byte[] attachmentData, string fileName)

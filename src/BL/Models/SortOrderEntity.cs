@@ -25,7 +25,7 @@ namespace ObvoTor.BL.Models
             OperatingSystem osInfo = Environment.OSVersion;
             
             // Versions 6.1 and later use CompareStringW; older systems use lstrcmpiW.
-            _compareFunction = osInfo.Version.Major > 6 || (osInfo.Version.Major == 6 && osInfo.Version.Minor >= 1) ? Compare_CompareStringW : (CompareFunction)Compare_StrCmpLogicalW;
+            _compareFunction = osInfo.Version.Major > 6 || (osInfo.Version.Major == 6 && osInfo.Version.Minor >= 1) ? Compare_CompareStringW : Compare_lstrcmpiW;
         }
 
         public int CompareTo(object obj)
@@ -73,7 +73,7 @@ namespace ObvoTor.BL.Models
         }
         #endregion Equals, GetHashCode, ToString
 
-        private int Compare_StrCmpLogicalW(string str1, string str2)
+        private int Compare_lstrcmpiW(string str1, string str2)
         {
             return SafeNativeMethods.lstrcmpiW(str1, str2);
         }
@@ -82,7 +82,7 @@ namespace ObvoTor.BL.Models
         {
             // CompareStringW returns 1, 2 or 3 for less, equal, greater; subtracting 2 gives -1, 0
             // or 1. Its str1.Length reads throw on a null string.
-            return SafeNativeMethods.CompareStringW(0x00000400, 9, str1, str1.Length, str2, str2.Length) - 2;
+            return SafeNativeMethods.CompareStringW(SafeNativeMethods.LOCALE_USER_DEFAULT, SafeNativeMethods.NORM_IGNORECASE | SafeNativeMethods.SORT_DIGITSASNUMBERS, str1, str1.Length, str2, str2.Length) - SafeNativeMethods.CSTR_EQUAL;
         }
     }
 }

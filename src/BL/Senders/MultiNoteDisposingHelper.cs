@@ -27,7 +27,7 @@ namespace ObvoTor.BL.Senders
 		private List<INote> _sendBatch;
 		private Queue<ItemViewModel> _nonloadedNotes;
 		private Dispatcher _outlookThreadDispatcher;
-		private AutoResetEvent wh;
+		private AutoResetEvent _waitHandle;
 		private ClipInfoContainer _data = null;
 		private Microsoft.Office.Interop.Word.Application _wordApp;
 
@@ -72,7 +72,7 @@ namespace ObvoTor.BL.Senders
 
 			// A fresh wait handle is created per batch, since CleanUp closes the previous one; a
 			// refused call leaves the running batch's handle alone.
-			wh = new AutoResetEvent(false);
+			_waitHandle = new AutoResetEvent(false);
 
 			try
 			{
@@ -218,7 +218,7 @@ namespace ObvoTor.BL.Senders
 
 		private void CloseLoadingDialog(object sender, EventArgs e)
 		{
-			wh.Set();
+			_waitHandle.Set();
 
 			if (Sender != null)
 			{
@@ -271,7 +271,7 @@ namespace ObvoTor.BL.Senders
 		/// </summary>
 		private void CleanUp()
 		{
-			wh.Close();
+			_waitHandle.Close();
 
 			if (LoadingDialog != null)
 			{
