@@ -56,14 +56,7 @@ namespace ObvoTor.ViewModels.NoteViewModels
 			get { return _title; }
 			set
 			{
-				if (value.IsNullOrWhiteSpace ())
-				{
-					if (!Errors.ContainsKey ("Title"))
-						Errors.Add ("Title", "Title cannot be empty");
-				}
-				else
-					if (Errors.ContainsKey ("Title"))
-						Errors.Remove ("Title");
+				UpdateTitleError (value);
 				_title = value;
 				OnPropertyChanged ("Title");
 				OnPropertyChanged ("IsComplete");

@@ -53,6 +53,21 @@ namespace ObvoTor.ViewModels.NoteViewModels
 		}
 
 		/// <summary>
+		/// A blank title adds the Title error, which blocks IsComplete; a non-blank one removes it.
+		/// </summary>
+		protected void UpdateTitleError (String title)
+		{
+			if (title.IsNullOrWhiteSpace ())
+			{
+				if (!Errors.ContainsKey ("Title"))
+					Errors.Add ("Title", "Title cannot be empty");
+			}
+			else
+				if (Errors.ContainsKey ("Title"))
+					Errors.Remove ("Title");
+		}
+
+		/// <summary>
 		/// True when the preview was cut at its maximal height, so a "..." is shown under it.
 		/// </summary>
 		public Boolean BrowserScrollEllipsisVisible

@@ -30,14 +30,7 @@ namespace ObvoTor.ViewModels.NoteViewModels
 			{
 				// A blank title adds the only entry this class puts in Errors, which blocks
 				// IsComplete; a non-blank one removes it again.
-				if (value.IsNullOrWhiteSpace ())
-				{
-					if (!Errors.ContainsKey ("Title"))
-						Errors.Add ("Title", "Title cannot be empty");
-				}
-				else
-					if (Errors.ContainsKey ("Title"))
-						Errors.Remove ("Title");
+				UpdateTitleError (value);
 				_title = value;
 				OnPropertyChanged ("Title");
 				// Derived from Title, so bindings must be told it changed too. A whitespace-only
